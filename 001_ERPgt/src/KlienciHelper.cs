@@ -260,7 +260,7 @@ namespace ERPgt
                     }
                     catch { }
 
-                    if(Worker != null) Worker.ReportProgress(-1, new WiadomoscLoga("Błąd podczas aktualizacji kontrahenta " + preKontrahent.Address.Name + ": " + ex.Message, ERodzajInfo.Error));
+                    if(Worker != null) Worker.ReportProgress(-1, new WiadomoscLoga("Błąd podczas aktualizacji kontrahenta " + preKontrahent.Address.Name + ": " + ex.Message, ERodzajInfo.Blad));
                     r = false;
                 }
             }
@@ -317,7 +317,7 @@ namespace ERPgt
                 }
                 catch { }
 
-                if (Worker != null) Worker.ReportProgress(-1, new WiadomoscLoga("Błąd podczas dodawania kontrahenta " + preKontrahent.Address.Name + ": " + ex.Message, ERodzajInfo.Error));
+                if (Worker != null) Worker.ReportProgress(-1, new WiadomoscLoga("Błąd podczas dodawania kontrahenta " + preKontrahent.Address.Name + ": " + ex.Message, ERodzajInfo.Blad));
 
             }
 
@@ -461,7 +461,7 @@ namespace ERPgt
                         {
                             kh.Panstwo = p.ID;
                         }
-                        else if (Worker != null) Worker.ReportProgress(-1, new WiadomoscLoga("Nie znaleziono Państwa o nazwie lub kodzie: " + preKontrahent.Address.Country, ERodzajInfo.Warn));
+                        else if (Worker != null) Worker.ReportProgress(-1, new WiadomoscLoga("Nie znaleziono Państwa o nazwie lub kodzie: " + preKontrahent.Address.Country, ERodzajInfo.Ostrzezenie));
                     }
                     
                 }
@@ -506,7 +506,7 @@ namespace ERPgt
             }
             catch (Exception ex)
             {
-                if(Worker != null) Worker.ReportProgress(-1, new WiadomoscLoga("Ostrzeżenia podczas dodawania danych kontrahenta: " + ex.Message, ERodzajInfo.Warn));
+                if(Worker != null) Worker.ReportProgress(-1, new WiadomoscLoga("Ostrzeżenia podczas dodawania danych kontrahenta: " + ex.Message, ERodzajInfo.Ostrzezenie));
             }
 
             
@@ -535,7 +535,7 @@ namespace ERPgt
             }
             catch (Exception ex)
             {
-                if (Worker != null) Worker.ReportProgress(-1, new WiadomoscLoga("Ostrzeżenia podczas dodawania adresu dostawy kontrahenta: " + ex.Message, ERodzajInfo.Warn));
+                if (Worker != null) Worker.ReportProgress(-1, new WiadomoscLoga("Ostrzeżenia podczas dodawania adresu dostawy kontrahenta: " + ex.Message, ERodzajInfo.Ostrzezenie));
             }
         }
 
@@ -593,7 +593,7 @@ namespace ERPgt
             }
             catch (Exception ex)
             {
-                if(Worker != null) Worker.ReportProgress(-1, new WiadomoscLoga("Błąd podczas pobierania parametru automatycznego nadawania symboli dla kontrahentom: " + ex.Message, ERodzajInfo.Error));
+                if(Worker != null) Worker.ReportProgress(-1, new WiadomoscLoga("Błąd podczas pobierania parametru automatycznego nadawania symboli dla kontrahentom: " + ex.Message, ERodzajInfo.Blad));
             }
             return w;
 

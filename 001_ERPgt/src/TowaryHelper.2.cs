@@ -73,13 +73,13 @@ namespace ERPgt
 										else
 										{
 											//brak znalezienia cechy mimo jej dodania do subiekta, zaloguj informację
-											Worker?.ReportProgress(1, new WiadomoscLoga("Nie udało się wczytać Cechy \"" + nazwaCechy + "\" z Subiekta mimo, że podczas jej dodawania do bazy nie wystąpił żaden błąd", ERodzajInfo.BladKrytyczny));
+											Worker?.ReportProgress(1, new WiadomoscLoga("Nie udało się wczytać Cechy \"" + nazwaCechy + "\" z Subiekta mimo, że podczas jej dodawania do bazy nie wystąpił żaden błąd", ERodzajInfo.Blad));
 										}
 									}
 									else
 									{
 										//zaloguj informację, że nie dodano cechy
-										Worker?.ReportProgress(1, new WiadomoscLoga("Nie udało się dodać do Subiekta Cechy \"" + nazwaCechy + "\"", ERodzajInfo.BladKrytyczny));
+										Worker?.ReportProgress(1, new WiadomoscLoga("Nie udało się dodać do Subiekta Cechy \"" + nazwaCechy + "\"", ERodzajInfo.Blad));
 									}
 								}
 								else
@@ -92,7 +92,7 @@ namespace ERPgt
 					}
 					catch (Exception ex)
 					{
-						Worker?.ReportProgress(1, new WiadomoscLoga("Błąd podczas dodawania Cechy do towaru " + tw.Nazwa + "(" + tw.Symbol + "): " + ex.Message, ERodzajInfo.BladKrytyczny));
+						Worker?.ReportProgress(1, new WiadomoscLoga("Błąd podczas dodawania Cechy do towaru " + tw.Nazwa + "(" + tw.Symbol + "): " + ex.Message, ERodzajInfo.Blad));
 					}
 					// Progress is reported after every entry, including skipped and failed ones,
 					// so the count always reaches the list length.
@@ -120,7 +120,7 @@ namespace ERPgt
 			}
 			catch (Exception exWy)
 			{
-				Worker?.ReportProgress(1, new WiadomoscLoga("Błąd podczas dodawania wymiarów do towaru " + tw.Nazwa + "(" + tw.Symbol + "): " + exWy.Message, ERodzajInfo.BladKrytyczny));
+				Worker?.ReportProgress(1, new WiadomoscLoga("Błąd podczas dodawania wymiarów do towaru " + tw.Nazwa + "(" + tw.Symbol + "): " + exWy.Message, ERodzajInfo.Blad));
 			}
 
 			//Pierwszorzędne informacje o towarze
@@ -250,7 +250,7 @@ namespace ERPgt
 					}
 					catch (Exception exDostawca)
 					{
-						Worker?.ReportProgress(-1, new WiadomoscLoga("Błąd podczas ustawiania dostawcy \"" + preTowar.SupplierName + "\" dla towaru " + preTowar.Name + " (" + preTowar.Reference + "): " + exDostawca.Message, ERodzajInfo.BladKrytyczny));
+						Worker?.ReportProgress(-1, new WiadomoscLoga("Błąd podczas ustawiania dostawcy \"" + preTowar.SupplierName + "\" dla towaru " + preTowar.Name + " (" + preTowar.Reference + "): " + exDostawca.Message, ERodzajInfo.Blad));
 					}
 					finally
 					{
@@ -296,7 +296,7 @@ namespace ERPgt
 					}
 					catch (Exception exDostawca)
 					{
-						Worker?.ReportProgress(-1, new WiadomoscLoga("Błąd podczas ustawiania producenta \"" + preTowar.ManufacturerName + "\" dla towaru " + preTowar.Name + " (" + preTowar.Reference + "): " + exDostawca.Message, ERodzajInfo.BladKrytyczny));
+						Worker?.ReportProgress(-1, new WiadomoscLoga("Błąd podczas ustawiania producenta \"" + preTowar.ManufacturerName + "\" dla towaru " + preTowar.Name + " (" + preTowar.Reference + "): " + exDostawca.Message, ERodzajInfo.Blad));
 					}
 					finally
 					{

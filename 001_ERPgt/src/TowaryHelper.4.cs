@@ -160,7 +160,7 @@ namespace ERPgt
                     catch (Exception ex)
                     {
                         if (Worker != null)
-                            Worker.ReportProgress(1, new WiadomoscLoga("Błąd przygotowywania atrybutów: " + ex.Message, ERodzajInfo.Bledy));
+                            Worker.ReportProgress(1, new WiadomoscLoga("Błąd przygotowywania atrybutów: " + ex.Message, ERodzajInfo.Blad));
                         // A combination that fails to load is logged and skipped. The model is
                         // still built from the remaining combinations.
                         continue;
@@ -185,19 +185,19 @@ namespace ERPgt
                         if (DodajWariant(artModel.Nazwa, artModel.Warianty[i]))
                         {
                             if (Worker != null)
-                                Worker.ReportProgress(procent, new WiadomoscLoga("Dodano wariant " + artModel.Warianty[i].Symbol, ERodzajInfo.Informacje));
+                                Worker.ReportProgress(procent, new WiadomoscLoga("Dodano wariant " + artModel.Warianty[i].Symbol, ERodzajInfo.Informacja));
                         }
                         else
                         {
                             if (Worker != null)
-                                Worker.ReportProgress(procent, new WiadomoscLoga("Nie udało się dodać wariantu " + artModel.Warianty[i].Symbol, ERodzajInfo.Bledy));
+                                Worker.ReportProgress(procent, new WiadomoscLoga("Nie udało się dodać wariantu " + artModel.Warianty[i].Symbol, ERodzajInfo.Blad));
                         }
                     }
                 }
                 else
                 {
                     if(Worker != null)
-                        Worker.ReportProgress(1, new WiadomoscLoga("Nie udało się dodać Modelu " + artModel.Nazwa, ERodzajInfo.Bledy));
+                        Worker.ReportProgress(1, new WiadomoscLoga("Nie udało się dodać Modelu " + artModel.Nazwa, ERodzajInfo.Blad));
                 }
             }
             catch (Exception ex)
@@ -332,13 +332,13 @@ namespace ERPgt
                                             else
                                             {
                                                 if (Worker != null)
-                                                    Worker.ReportProgress(1, new WiadomoscLoga("Nie udało się wczytać Cechy \"" + nazwaCechy + "\" z Subiekta mimo, że podczas jej dodawania do bazy nie wystąpił żaden błąd", ERodzajInfo.Bledy));
+                                                    Worker.ReportProgress(1, new WiadomoscLoga("Nie udało się wczytać Cechy \"" + nazwaCechy + "\" z Subiekta mimo, że podczas jej dodawania do bazy nie wystąpił żaden błąd", ERodzajInfo.Blad));
                                             }
                                         }
                                         else
                                         {
                                             if (Worker != null)
-                                                Worker.ReportProgress(1, new WiadomoscLoga("Nie udało się dodać do Subiekta Cechy \"" + nazwaCechy + "\"", ERodzajInfo.Bledy));
+                                                Worker.ReportProgress(1, new WiadomoscLoga("Nie udało się dodać do Subiekta Cechy \"" + nazwaCechy + "\"", ERodzajInfo.Blad));
                                         }
                                     }
                                     else
@@ -353,7 +353,7 @@ namespace ERPgt
                         catch (Exception ex)
                         {
                             if (Worker != null)
-                                Worker.ReportProgress(1, new WiadomoscLoga("Błąd podczas dodawania Cechy do Wariantu modelu: " + ex.Message, ERodzajInfo.Bledy));
+                                Worker.ReportProgress(1, new WiadomoscLoga("Błąd podczas dodawania Cechy do Wariantu modelu: " + ex.Message, ERodzajInfo.Blad));
                             // One failing property is logged and skipped, and the remaining
                             // properties are still processed.
                             continue;
@@ -411,14 +411,14 @@ namespace ERPgt
                     twDoUsuniecia.Zapisz();
                     //raportujemy procent wykonania operacji
                     if (Worker != null)
-                        Worker.ReportProgress(procent, new WiadomoscLoga("Usunięto wariant " + nazwaTW + " z modelu " + nazwaModelu, ERodzajInfo.Ostrzezenia));
+                        Worker.ReportProgress(procent, new WiadomoscLoga("Usunięto wariant " + nazwaTW + " z modelu " + nazwaModelu, ERodzajInfo.Ostrzezenie));
                 }
                 catch (Exception ex)
                 {
                     //ewentualne drobne zajście ograniczające dalszą pracę, więc zapamiętujemy wiadomość i przechodzimy do następnej iteracji pętli
                     if (Worker != null)
                         Worker.ReportProgress(procent, new WiadomoscLoga("Błąd usuwania wariantu " + nazwaTW 
-                            + " z modelu " + nazwaModelu + ": " + ex.Message, ERodzajInfo.Bledy));
+                            + " z modelu " + nazwaModelu + ": " + ex.Message, ERodzajInfo.Blad));
                     // A failure on one product is logged and the loop moves on. The finally block
                     // still closes that product.
                     continue;
@@ -488,7 +488,7 @@ namespace ERPgt
                 // Any error ends the loop. It is reported with progress 1, and the names gathered
                 // so far are still returned.
                 if (Worker != null)
-                    Worker.ReportProgress(1, new WiadomoscLoga("Błąd podczas budowania listy producentów: " + ex.Message, ERodzajInfo.Bledy));
+                    Worker.ReportProgress(1, new WiadomoscLoga("Błąd podczas budowania listy producentów: " + ex.Message, ERodzajInfo.Blad));
             }
             return result;
         }
@@ -572,7 +572,7 @@ namespace ERPgt
 
                 // An error stops the loop. The suppliers read before it are still returned.
                 if (Worker != null)
-                    Worker.ReportProgress(1, new WiadomoscLoga("Błąd podczas budowania listy dostawców: " + ex.Message, ERodzajInfo.Bledy));
+                    Worker.ReportProgress(1, new WiadomoscLoga("Błąd podczas budowania listy dostawców: " + ex.Message, ERodzajInfo.Blad));
             }
             return result;
         }

@@ -183,14 +183,14 @@ namespace ERPgt
                             linkerTowaryList.Add(linkTw);
                         }
                         else if (Worker != null)
-                            Worker.ReportProgress(1, new WiadomoscLoga("Nie znaleziono asortymentu w nexo o ID=" + towaryList[i], ERodzajInfo.Błąd));
+                            Worker.ReportProgress(1, new WiadomoscLoga("Nie znaleziono asortymentu w nexo o ID=" + towaryList[i], ERodzajInfo.Blad));
                     }
 
                 }
                 catch (Exception ex)
                 {
                     if (Worker != null)
-                        Worker.ReportProgress(1, new WiadomoscLoga("Błąd przy wczytywaniu towaru o ID=" + towaryList[i] + ": " + ex.Message, ERodzajInfo.Błąd));
+                        Worker.ReportProgress(1, new WiadomoscLoga("Błąd przy wczytywaniu towaru o ID=" + towaryList[i] + ": " + ex.Message, ERodzajInfo.Blad));
                 }
                 finally
                 {
@@ -239,7 +239,7 @@ namespace ERPgt
                 catch (Exception ex)
                 {
                     if (Worker != null)
-                        Worker.ReportProgress(1, new WiadomoscLoga("Błąd przy pobieraniu modelu " + slownikModeli[i].Nazwa + ": " + ex.Message, ERodzajInfo.Błąd));
+                        Worker.ReportProgress(1, new WiadomoscLoga("Błąd przy pobieraniu modelu " + slownikModeli[i].Nazwa + ": " + ex.Message, ERodzajInfo.Blad));
                 }
             }
 
@@ -348,7 +348,7 @@ namespace ERPgt
                     catch (Exception ex)
                     {
                         if (Worker != null)
-                            Worker.ReportProgress(-1, new WiadomoscLoga("Błąd podczas wczytywania towaru z Subiekta o ID=" + towaryDlaModeluList[i] + ": " + ex.Message, ERodzajInfo.Błąd));
+                            Worker.ReportProgress(-1, new WiadomoscLoga("Błąd podczas wczytywania towaru z Subiekta o ID=" + towaryDlaModeluList[i] + ": " + ex.Message, ERodzajInfo.Blad));
                     }
                     finally
                     {
@@ -437,7 +437,7 @@ namespace ERPgt
             catch (Exception ex)
             {
                 if (Worker != null)
-                    Worker.ReportProgress(-1, new WiadomoscLoga("Błąd przy wczytywaniu zdjęć towaru o symbolu " + linkTw.Reference + ": " + ex.Message, ERodzajInfo.Błąd));
+                    Worker.ReportProgress(-1, new WiadomoscLoga("Błąd przy wczytywaniu zdjęć towaru o symbolu " + linkTw.Reference + ": " + ex.Message, ERodzajInfo.Blad));
             }
             finally
             {
@@ -557,7 +557,7 @@ namespace ERPgt
                 catch (Exception ex1)
                 {
                     if (Worker != null)
-                        Worker.ReportProgress(-1, new WiadomoscLoga("Ostrzeżenie: Nie udało się dodać wszystkich informacji o towarze: " + ex1.Message, ERodzajInfo.Ostrzeżenie));
+                        Worker.ReportProgress(-1, new WiadomoscLoga("Ostrzeżenie: Nie udało się dodać wszystkich informacji o towarze: " + ex1.Message, ERodzajInfo.Ostrzezenie));
                 }
 
                 twTemp.Zapisz();

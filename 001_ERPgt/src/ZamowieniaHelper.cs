@@ -267,7 +267,7 @@ namespace ERPgt
                     catch (Exception ex)
                     {
                         if (Worker != null)
-                            Worker.ReportProgress(1, new WiadomoscLoga("Błąd przy ustawianiu flagi do zamówienia: " + ex.Message, ERodzajInfo.Info));
+                            Worker.ReportProgress(1, new WiadomoscLoga("Błąd przy ustawianiu flagi do zamówienia: " + ex.Message, ERodzajInfo.Informacja));
                     }
                     finally
                     {
@@ -475,7 +475,7 @@ namespace ERPgt
                     Magazyn mag = SGTHelper.Magazyny().Where(x => x.Id == Sub.MagazynId).FirstOrDefault();
 
                     if (Worker != null)
-                        Worker.ReportProgress(-1, new WiadomoscLoga("Zamówienie o nr oryginalnym " + Zamowienie.NumerOryginalny + " i na magazynie " + mag.Symbol + " już istnieje w Subiekcie pod numerem: " + istniejacyDok.Numer, ERodzajInfo.Info));
+                        Worker.ReportProgress(-1, new WiadomoscLoga("Zamówienie o nr oryginalnym " + Zamowienie.NumerOryginalny + " i na magazynie " + mag.Symbol + " już istnieje w Subiekcie pod numerem: " + istniejacyDok.Numer, ERodzajInfo.Informacja));
                     Skasuj();
 
                     return 0;

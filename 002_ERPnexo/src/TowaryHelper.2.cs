@@ -285,7 +285,7 @@ namespace ERPnexo
                     int id = asortyment.Dane.Id;
                     asortyment.Dispose();
                     if(Worker!=null)
-                        Worker.ReportProgress(1, new WiadomoscLoga("Dodano usługę dostawy w nexo: " + nazwa, ERodzajInfo.wykonanoOperacje));
+                        Worker.ReportProgress(1, new WiadomoscLoga("Dodano usługę dostawy w nexo: " + nazwa, ERodzajInfo.Sukces));
                     return id;
                 }
                 else

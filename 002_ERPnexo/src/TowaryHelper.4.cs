@@ -246,14 +246,14 @@ namespace ERPnexo
                     {
                         if (Worker != null)
                         {
-                            Worker.ReportProgress(procent, new WiadomoscLoga("Dodano wariant " + modelN.Warianty[i].Symbol, ERodzajInfo.Komunikat));
+                            Worker.ReportProgress(procent, new WiadomoscLoga("Dodano wariant " + modelN.Warianty[i].Symbol, ERodzajInfo.Informacja));
                         }
                     }
                     else
                     {
                         if (Worker != null)
                         {
-                            Worker.ReportProgress(procent, new WiadomoscLoga("Nie udało się dodać wariantu " + modelN.Warianty[i].Symbol + ": " + this.erroryOperacji, ERodzajInfo.Komunikat));
+                            Worker.ReportProgress(procent, new WiadomoscLoga("Nie udało się dodać wariantu " + modelN.Warianty[i].Symbol + ": " + this.erroryOperacji, ERodzajInfo.Informacja));
                         }
                     }
                     // Errors are cleared after each variant so the next report does not carry over
@@ -267,7 +267,7 @@ namespace ERPnexo
                 {
                     // When the model cannot be saved, no variants are tried and progress is
                     // reported as 1.
-                    Worker.ReportProgress(1, new WiadomoscLoga("Nie udało się dodać Modelu " + modelN.Symbol + ": " + this.erroryOperacji, ERodzajInfo.Komunikat));
+                    Worker.ReportProgress(1, new WiadomoscLoga("Nie udało się dodać Modelu " + modelN.Symbol + ": " + this.erroryOperacji, ERodzajInfo.Informacja));
                 }
             }
 

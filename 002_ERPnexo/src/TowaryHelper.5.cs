@@ -63,7 +63,7 @@ namespace ERPnexo
 					}
 					else
 						if (Worker != null)
-							Worker.ReportProgress(percent, new WiadomoscLoga("Usunięto wariant " + nazwa + " z modelu " + preModel.Symbol, ERodzajInfo.Info));
+							Worker.ReportProgress(percent, new WiadomoscLoga("Usunięto wariant " + nazwa + " z modelu " + preModel.Symbol, ERodzajInfo.Informacja));
 					if (asor != null)
 						asor.Dispose();
 				}
@@ -184,11 +184,11 @@ namespace ERPnexo
 				if (daneModelu == null)
 				{
 					if (Worker != null)
-						Worker.ReportProgress(1, new WiadomoscLoga("Dodano model " + preModel.Symbol, ERodzajInfo.Dodane));
+						Worker.ReportProgress(1, new WiadomoscLoga("Dodano model " + preModel.Symbol, ERodzajInfo.Sukces));
 				}
                 else
                     if (Worker != null)
-                    Worker.ReportProgress(1, new WiadomoscLoga("Zaktualizowano model " + preModel.Symbol, ERodzajInfo.Dodane));
+                    Worker.ReportProgress(1, new WiadomoscLoga("Zaktualizowano model " + preModel.Symbol, ERodzajInfo.Sukces));
 
 
 				returnID = model.Dane.Id;

@@ -53,7 +53,7 @@ namespace PrestaAPI
             Stany = StanyManager.GetAll();
 
             if (Worker != null)
-                Worker.ReportProgress(1, new WiadomoscLoga("Pobrano aktualne stany ze sklepu (" + Stany.Count.ToString() + ")", ERodzajInfo.ini));
+                Worker.ReportProgress(1, new WiadomoscLoga("Pobrano aktualne stany ze sklepu (" + Stany.Count.ToString() + ")", ERodzajInfo.Informacja));
 
             return Stany;
         }
@@ -67,7 +67,7 @@ namespace PrestaAPI
 
             ProduktyProste = ProduktyManager.GetAllSimple(null);
             if (Worker != null)
-                Worker.ReportProgress(1, new WiadomoscLoga("Pobrano produkty ze sklepu", ERodzajInfo.ini));
+                Worker.ReportProgress(1, new WiadomoscLoga("Pobrano produkty ze sklepu", ERodzajInfo.Informacja));
 
             return ProduktyProste;
         }
@@ -80,7 +80,7 @@ namespace PrestaAPI
             KombinacjeProste = new List<combination>();
             KombinacjeProste = KombinacjeManager.GetAllSimple();
             if (Worker != null)
-                Worker.ReportProgress(1, new WiadomoscLoga("Pobrano kombinacje ze sklepu", ERodzajInfo.ini));
+                Worker.ReportProgress(1, new WiadomoscLoga("Pobrano kombinacje ze sklepu", ERodzajInfo.Informacja));
 
             return KombinacjeProste;
         }
@@ -259,7 +259,7 @@ namespace PrestaAPI
                 {
                     StanyDoZmiany = StanyDoZmiany.Take(10).ToList();
                     if (Worker != null)
-                        Worker.ReportProgress(1, new WiadomoscLoga("Wersja demo, więc ograniczono ilość pozycji do 10", ERodzajInfo.warning));
+                        Worker.ReportProgress(1, new WiadomoscLoga("Wersja demo, więc ograniczono ilość pozycji do 10", ERodzajInfo.Ostrzezenie));
                 }
 
                 var wynik = StanyManager.UpdateList(StanyDoZmiany);
@@ -274,7 +274,7 @@ namespace PrestaAPI
             else
             {
                 if (Worker != null)
-                    Worker.ReportProgress(1, new WiadomoscLoga("Nie wykryto stanów wymagających edycji", ERodzajInfo.ini));
+                    Worker.ReportProgress(1, new WiadomoscLoga("Nie wykryto stanów wymagających edycji", ERodzajInfo.Informacja));
 
 
 

@@ -1,4 +1,3 @@
-using LinkerObjects.Stany;
 using PrestaAPI.Entities;
 using System;
 

@@ -20,7 +20,8 @@ public enum ERodzajInfo : int
     Blad = 0,
     Ostrzezenie = 1,
     Sukces = 2,
-    Naglowek = 3
+    Naglowek = 3,
+    Informacja = 4
 }
 
 namespace System.ArrayExtensions
