@@ -84,6 +84,7 @@ namespace PrestaAPI
             this.url = adresWww;            
             this.user = apiKlucz;
             ProduktyManager = new ProductFactory(this.url, this.user);
+            PrestaHelper.Produkty = this;
         }
 
         #region Pobierania

@@ -34,6 +34,7 @@ namespace PrestaAPI
         public StanyHelper(string adresWww, String apiKlucz)
         {
             url = adresWww; user = apiKlucz;
+            PrestaHelper.Stany = this;
             ProduktyManager = new ProductFactory(url, user, "");
             StanyManager = new StockAvailableFactory(url, user, "");
             KombinacjeManager = new CombinationFactory(url, user, "");
