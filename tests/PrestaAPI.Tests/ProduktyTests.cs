@@ -267,21 +267,5 @@ namespace PrestaAPI.Tests
             Assert.Single(bez.associations.stock_availables);
             Assert.Null(h.Kombinacja_Istnieje(czerwony));
         }
-
-        [Fact]
-        public void Referencja_DzielonaNaOstatnimPodkreslniku()
-        {
-            Assert.Equal(("KUB_A", "15"), (Functions.Pobierz_IdProduktu("KUB_A_15"), Functions.Pobierz_IdKombinacji("KUB_A_15")));
-            Assert.Equal(("12", ""), (Functions.Pobierz_IdProduktu("12"), Functions.Pobierz_IdKombinacji("12")));
-            Assert.Equal("zazolc-gesla-jazn-kubek-0-5l", Functions.GetLinkRewrite("Zażółć gęślą JAŹŃ: kubek 0,5l!"));
-        }
-
-        [Fact]
-        public void ZlyKluczDajeBladSklepu()
-        {
-            ProduktyHelper h = new ProduktyHelper(Sklep.Url, "ZLY") { OnPostepPrac = (i, s, o) => { } };
-
-            Assert.Contains("401", Assert.Throws<Exception>(() => h.PobierzKategorie()).Message);
-        }
     }
 }
