@@ -241,9 +241,9 @@ namespace ERPnexo
             DodajZmienJM(asortyment, "szt.");
             try
             {
-                // The supplied symbol is used only when the new item's symbol is not empty.
-                // Otherwise AutoSymbol provides it.
-                if (asortyment.Dane.Symbol == "")
+                // The supplied symbol is used when it is not empty. Otherwise AutoSymbol
+                // provides it.
+                if (string.IsNullOrEmpty(symbol))
                 {
                     asortyment.AutoSymbol();
                 }

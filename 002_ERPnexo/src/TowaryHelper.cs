@@ -25,6 +25,7 @@ namespace ERPnexo
         public TowaryHelper(InsERT.Moria.Sfera.Uchwyt sfera)
         {
             Sfera = sfera;
+            NexoHelper.Klienci = new KlienciHelper(sfera);
             erroryOperacji = "";
             warningiOperacji = "";
         }
