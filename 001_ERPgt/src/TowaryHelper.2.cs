@@ -3,7 +3,6 @@ using ADODB;
 using InsERT;
 using LinkerObjects;
 using System.Linq;
-using SGT;
 
 namespace ERPgt
 {
@@ -139,7 +138,7 @@ namespace ERPgt
 
 					// The match accepts either the numeric rate or a symbol equal to its text
 					// form, case-insensitive, so symbol-only rates can also be found.
-					var stawki = SGT.SGTHelper.StawkiVAT();
+					var stawki = SGTHelper.StawkiVAT();
 					var stawkaLokalna = stawki.Where(s => s.Stawka == preTowar.TaxRate || s.Symbol == preTowar.TaxRate.ToString() || s.Symbol.ToLower() == preTowar.TaxRate.ToString().ToLower()).FirstOrDefault();
 					if (stawkaLokalna != null)
 					{
@@ -232,11 +231,8 @@ namespace ERPgt
 								// then not find this record and create another one.
 								dost.Symbol = preTowar.SupplierName.Length > 20 ? preTowar.SupplierName.Substring(0, 20) : preTowar.SupplierName;
 								dost.Nazwa = preTowar.SupplierName.Length > 50 ? preTowar.SupplierName.Substring(0, 50) : preTowar.SupplierName;
-								// The id is taken before Zapisz, so the item is linked to the new
-								// supplier even if saving it fails, although the failure is then
-								// logged.
-								tw.DostawcaId = dost.Identyfikator;
 								dost.Zapisz();
+								tw.DostawcaId = dost.Identyfikator;
 							}
 							catch (Exception exDodaj)
 							{
@@ -281,8 +277,8 @@ namespace ERPgt
 								prod = SGTHelper.Klienci.KhManager.DodajKontrahenta();
 								prod.Symbol = preTowar.ManufacturerName.Length > 20 ? preTowar.ManufacturerName.Substring(0, 20) : preTowar.ManufacturerName;
 								prod.Nazwa = preTowar.ManufacturerName.Length > 50 ? preTowar.ManufacturerName.Substring(0, 50) : preTowar.ManufacturerName;
-								tw.ProducentId = prod.Identyfikator;
 								prod.Zapisz();
+								tw.ProducentId = prod.Identyfikator;
 							}
 							catch (Exception exDodaj)
 							{

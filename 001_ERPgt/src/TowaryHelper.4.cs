@@ -408,6 +408,7 @@ namespace ERPgt
 
                 try
                 {
+                    twDoUsuniecia.ModelId = DBNull.Value;
                     twDoUsuniecia.Zapisz();
                     //raportujemy procent wykonania operacji
                     if (Worker != null)

@@ -156,10 +156,9 @@ namespace ERPgt
             List<int> towaryNieaktywneList = PobierzIdWszyskichDoSklepuNieaktywnych();
 
             // Blocked goods are already among the first query's results, since both queries
-            // require tw_SklepInternet = 1, so an ID that is both marked and blocked appears twice
-            // in the combined list and is loaded twice.
+            // require tw_SklepInternet = 1, so only IDs not yet in the list are appended.
             if (towaryNieaktywneList != null && towaryNieaktywneList.Count > 0)
-                towaryList.AddRange(towaryNieaktywneList);
+                towaryList.AddRange(towaryNieaktywneList.Except(towaryList));
 
             InsERT.Towar twTemp = null;
             for (int i = 0; i < towaryList.Count; i++)
@@ -219,7 +218,7 @@ namespace ERPgt
             List<LinkerProduct> linkerModelList = new List<LinkerProduct>();
 
             //pobieram najpierw nazwy modeli
-            List<eLinkerSupport.EltarelModel> slownikModeli = PobierzSlownikModeli();
+            List<eLinkerSupport.ArtoModel> slownikModeli = PobierzSlownikModeli();
 
             for (int i = 0; i < slownikModeli.Count; i++)
             {
@@ -246,7 +245,7 @@ namespace ERPgt
             return linkerModelList;
         }
 
-        private LinkerProduct Pobierz_Model(EltarelModel model)
+        private LinkerProduct Pobierz_Model(ArtoModel model)
         {
             List<int> towaryDlaModeluList = PobierzTowaryModelu(model.IdModeluGT);
 

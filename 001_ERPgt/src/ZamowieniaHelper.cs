@@ -237,6 +237,9 @@ namespace ERPgt
                 else if (Worker != null)
                     Worker.ReportProgress(1, new WiadomoscLoga("W Subiekcie nie istnieje Państwo o nazwie \"" + preZamowienie.DeliveryAddress.Country + "\". Dodaj je do słownika Państw w Subiekcie.", ERodzajInfo.Blad));
             }
+
+            kh.Zapisz();
+            kh.Zamknij();
         }
 
         //ustawia flagę wybranego statusu bądź jego brak
@@ -321,12 +324,12 @@ namespace ERPgt
                     
 
                     // Adding a product can make the ERP add more than one row (count grows by more
-                    // than one). In that case the row right after the previous count gets the same
+                    // than one). In that case the extra row after the added one gets the same
                     // quantity and both rows get half of each unit price, e.g. 20.00 net becomes
                     // 10.00 on each row.
                     if (pozycjeZam.Liczba > liczbaPoz + 1)
                     {
-                        SuPozycja pozCennika = (SuPozycja)pozycjeZam[liczbaPoz + 1];
+                        SuPozycja pozCennika = (SuPozycja)pozycjeZam[liczbaPoz + 2];
                         
                         pozCennika.IloscJm = prePozycja.Quantity;
                         pozCennika.CenaNettoPrzedRabatem = Decimal.Divide(prePozycja.UnitPriceNetto_NoDiscount, 2);
