@@ -23,6 +23,17 @@ namespace LinkerObjects
             ShopIdFeature = idShopFeature;
             ShopIdValue = idShopValue;
         }
+
+        public override bool Equals(object obj)
+        {
+            ProductFeatureForDescription f = obj as ProductFeatureForDescription;
+            return f != null && f.Feature.ToLower() == Feature.ToLower() && f.Value.ToLower() == Value.ToLower();
+        }
+
+        public override int GetHashCode()
+        {
+            return System.HashCode.Combine(Feature.ToLower(), Value.ToLower());
+        }
     }
 
     /// <summary>
@@ -46,6 +57,17 @@ namespace LinkerObjects
             Value = featureValue;
             ShopIdFeature = idShopFeature;
             ShopIdValue = idShopValue;
+        }
+
+        public override bool Equals(object obj)
+        {
+            ProductFeatureForOrder f = obj as ProductFeatureForOrder;
+            return f != null && f.Feature.ToLower() == Feature.ToLower() && f.Value.ToLower() == Value.ToLower();
+        }
+
+        public override int GetHashCode()
+        {
+            return System.HashCode.Combine(Feature.ToLower(), Value.ToLower());
         }
     }
 }

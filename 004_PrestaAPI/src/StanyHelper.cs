@@ -150,8 +150,6 @@ namespace PrestaAPI
         {
             combination cb = null;
 
-            // A combination that is found and has its stock queued here still falls through to the
-            // product branch below, because cb is set to null afterwards.
             if (linkComb != null)
             {
                 cb = PrestaHelper.Stany.ZnajdzKombinacje(linkComb);
@@ -165,12 +163,6 @@ namespace PrestaAPI
                     {
                         stan.quantity = stanNowy;
                         StanyDoZmiany.Add(stan);
-                    }
-
-                    if (cb != null)
-                    {
-                        GC.SuppressFinalize(cb);
-                        cb = null;
                     }
                 }
             }

@@ -253,6 +253,7 @@ namespace ERPgt.Tests
             TowaryHelper towary = Baza.Towary(core);
             LinkerProduct a = new LinkerProduct(towary.Konwertuj(towary.Dodaj(PelnyProdukt()))), b = new LinkerProduct(Baza.Produkt("X", "X"));
             b.ProductData.ManufacturerName = "ćmielów";
+            b.ProductData.FeaturesForDescription.Add(new ProductFeatureForDescription("KOLOR", "biały"));
             b.Combinations.Add(new LinkerProductCombination(Baza.Produkt("X1", "X1")) { ProductData = { SupplierName = "Inny" } });
             b.Combinations[0].ProductData.FeaturesForDescription.Add(new ProductFeatureForDescription("Rozmiar", "M"));
 

@@ -315,7 +315,10 @@ namespace ERPnexo.Tests
             LinkerProductCombination kombinacja = new LinkerProductCombination(new LinkerProductBase { ManufacturerName = "ACME", SupplierName = "Inny", Unity = "kg" });
             kombinacja.ProductData.FeaturesForOrder.Add(new ProductFeatureForOrder("Rozmiar", "L"));
             pierwszy.Combinations.Add(kombinacja);
-            List<LinkerProduct> lista = new List<LinkerProduct> { pierwszy, new LinkerProduct(new LinkerProductBase { Unity = "" }) };
+            LinkerProduct drugi = new LinkerProduct(new LinkerProductBase { Unity = "" });
+            drugi.ProductData.FeaturesForDescription.Add(new ProductFeatureForDescription("KOLOR", "biały"));
+            drugi.ProductData.FeaturesForOrder.Add(new ProductFeatureForOrder("rozmiar", "m"));
+            List<LinkerProduct> lista = new List<LinkerProduct> { pierwszy, drugi };
 
             Assert.Equal(new[] { "Acme" }, Towary.PobierzWszystkichProducentow(lista));
             Assert.Equal(new[] { "Hurt", "Inny" }, Towary.PobierzWszystkichDostawcow(lista));

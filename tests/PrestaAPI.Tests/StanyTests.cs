@@ -31,12 +31,15 @@ namespace PrestaAPI.Tests
             s.DodajDoWyslania(5, new LinkerProductBase { Reference = prosty.ToUpper() });
             Assert.Equal(1, s.WyslijStany());
             s.PobierzStany();
-            s.DodajDoWyslania(3, linkTw.ProductData, new LinkerProductBase { Reference = linkTw.Combinations[1].ProductData.Reference.ToLower() });
-            Assert.True(s.WyslijStany() > 0);
+            s.DodajDoWyslania(4, linkTw.ProductData, new LinkerProductBase { Reference = linkTw.Combinations[0].ProductData.Reference });
+            s.DodajDoWyslania(7, linkTw.ProductData, new LinkerProductBase { Reference = linkTw.Combinations[1].ProductData.Reference.ToLower() });
+            Assert.Equal(2, s.WyslijStany());
 
             s.CzyscPamiec();
             Assert.Equal(5m, s.ZnajdzStan((int)prostyId).quantity);
-            Assert.Equal(3m, s.ZnajdzStan((int)p.id.Value, (int)kombinacjaId).quantity);
+            Assert.Equal(7m, s.ZnajdzStan((int)p.id.Value, (int)kombinacjaId).quantity);
+            Dictionary<string, string> filtr = new Dictionary<string, string> { { "id_product", p.id.ToString() } };
+            Assert.Equal(new[] { 0m, 4m, 7m }, new StockAvailableFactory(Sklep.Url, Sklep.Klucz).GetByFilter(filtr).Select(r => r.quantity));
             Assert.Equal(0, s.WyslijStany());
         }
 
