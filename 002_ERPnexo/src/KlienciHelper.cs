@@ -69,9 +69,9 @@ namespace ERPnexo
             string nip = "";
             string email = "";
 
-            // This symbol uses only the shop ID or the e-mail, while Dodaj also falls back to
-            // ShopRef, so a customer saved with a ShopRef symbol is not found by this path.
-            if (preKh.ShopID > 0) symbol += preKh.ShopID.ToString(); else symbol += preKh.Email;
+            if (preKh.ShopID > 0) symbol += preKh.ShopID.ToString();
+            else if (preKh.ShopRef != "") symbol += preKh.ShopRef;
+            else symbol += preKh.Email;
             // Dashes and spaces are removed so "123-456 78" and "12345678" compare equal; the NIP
             // branch strips them again for direct callers.
             if (preKh.VatID != null) nip = preKh.VatID?.Replace("-", "").Replace(" ", "");
@@ -361,11 +361,9 @@ namespace ERPnexo
                     }
                     catch (Exception) { }
 
-                    // The result of the save is not checked, so true is returned even when the
-                    // record was not stored.
-                    kontrahs.Zapisz();
+                    bool zapisano = kontrahs.Zapisz();
                     kontrahs.Dispose();
-                    return true;
+                    return zapisano;
                 }
 
                 else return false;

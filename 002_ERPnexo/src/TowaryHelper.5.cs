@@ -46,15 +46,16 @@ namespace ERPnexo
 
 				// Each variant is detached and stripped of its properties and saved on its own, so
 				// a failed save leaves only that variant attached and the loop goes on.
-				for (int i = 0; i < model.Dane.Asortymenty.Count; i++)
+				var warianty = model.Dane.Asortymenty.ToList();
+				for (int i = 0; i < warianty.Count; i++)
 				{
-					IAsortyment asor = ais.Znajdz(model.Dane.Asortymenty.ElementAt(i));
+					IAsortyment asor = ais.Znajdz(warianty.ElementAt(i));
 					asor.Dane.Model = null;
 					asor.Dane.WlasciwosciAsortymentu.Clear();
 					// Progress as a whole percentage, e.g. the 2nd of 3 variants gives (2/3)*100 =
 					// 66.
-					int percent = (int)(((decimal)(i + 1) / (decimal)model.Dane.Asortymenty.Count) * (decimal)100);
-					string nazwa = model.Dane.Asortymenty.ElementAt(i).Symbol;
+					int percent = (int)(((decimal)(i + 1) / (decimal)warianty.Count) * (decimal)100);
+					string nazwa = warianty.ElementAt(i).Symbol;
 					if (!asor.Zapisz())
 					{
 						asor.WypiszBledy();

@@ -36,7 +36,7 @@ namespace ERPnexo.Example
             LinkerCustomer klient = new LinkerCustomer { ShopID = 15, Email = "jan@example.com" };
             klient.AddAddress(new LinkerAddress("ul. Długa", "Długa", "00-950", "Warszawa", "221112233", "5") { Name = "Jan Kowalski", Country = "Polska" });
             int idKlienta = klienci.Dodaj(klient);
-            Console.WriteLine("Dodano klienta id=" + idKlienta + ": " + klient.Address.Name + " (symbol eL:15, znaleziony ponownie jako id=" + klienci.CzyIstnieje(klient) + ")");
+            Console.WriteLine("Dodano klienta id=" + idKlienta + ": " + klient.Address.Name + " (znaleziony ponownie jako id=" + klienci.CzyIstnieje(klient) + ")");
 
             foreach (LinkerProduct p in towary.PobierzLinkerProducts())
             {

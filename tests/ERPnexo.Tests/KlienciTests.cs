@@ -34,10 +34,14 @@ namespace ERPnexo.Tests
             int firma = Klienci.Dodaj(Klient(15, "biuro@firma.pl", "Firma Sp. z o.o.", nip: "123-456-32-18"));
             int osoba = Klienci.Dodaj(Klient(16, "jan@poczta.pl", "Jan Kowalski"));
             int bezEmaila = Klienci.Dodaj(Klient(17, "", "Anna Nowak"));
+            LinkerCustomer poReferencji = Klient(0, "", "Ewa Lis");
+            poReferencji.ShopRef = "R-880";
+            int zReferencja = Klienci.Dodaj(poReferencji);
 
             Assert.Equal(firma, Klienci.CzyIstnieje(Klient(99, "inny@x.pl", "?", nip: "1234563218")));
             Assert.Equal(osoba, Klienci.CzyIstnieje(Klient(99, "JAN@poczta.pl", "?")));
             Assert.Equal(bezEmaila, Klienci.CzyIstnieje(Klient(17, "", "?")));
+            Assert.Equal(zReferencja, Klienci.CzyIstnieje(poReferencji));
             Assert.Equal(osoba, Klienci.CzyIstnieje("jan kowalski", ERozpoznaj_KlientowWg.Nazwa));
             Assert.Equal(firma, Klienci.CzyIstnieje("eL:15", ERozpoznaj_KlientowWg.Symbol));
             Assert.Equal(-1, Klienci.CzyIstnieje(Klient(18, "", "?")));
@@ -91,6 +95,8 @@ namespace ERPnexo.Tests
             Assert.Equal(new[] { "jan@poczta.pl True", "nowy@poczta.pl False" }, zapisany.Kontakty.Where(k => k.Rodzaj.Nazwa == "e-mail").Select(k => k.Wartosc + " " + k.Podstawowy));
             Assert.Equal(2, zapisany.Kontakty.Count(k => k.Rodzaj.Nazwa == "telefon"));
             Assert.Equal(id, Klienci.CzyIstnieje(zmiana));
+            zmiana.Address.PostCode = "61-001-0001";
+            Assert.False(Klienci.Aktualizuj(id, zmiana));
         }
 
         [Fact]

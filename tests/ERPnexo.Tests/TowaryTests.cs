@@ -242,13 +242,14 @@ namespace ERPnexo.Tests
         {
             int idM = Towary.Dodaj(Produkt("KOSZ", "Koszulka M"));
             int idL = Towary.Dodaj(Produkt("KOSZ-L", "Koszulka L"));
-            int idModelu = Towary.DodajAktualizujModel(Model(idM, (idM, "M"), (idL, "L")));
+            int idXL = Towary.Dodaj(Produkt("KOSZ-XL", "Koszulka XL"));
+            int idModelu = Towary.DodajAktualizujModel(Model(idM, (idM, "M"), (idL, "L"), (idXL, "XL")));
 
-            Assert.Equal(idModelu, Towary.DodajAktualizujModel(Model(idM, (idM, "M"), (idL, "L"))));
+            Assert.Equal(idModelu, Towary.DodajAktualizujModel(Model(idM, (idM, "M"), (idL, "L"), (idXL, "XL"))));
 
             Assert.Contains(Wiadomosci, w => w.Wiadomosc == "Zaktualizowano model KOSZ");
             LinkerProduct model = Towary.PobierzLinkerProducts().Single();
-            Assert.Equal(new[] { "Rozmiar=M", "Rozmiar=L" }, model.Combinations.Select(c => c.ProductData.FeaturesForOrder.Single()).Select(f => f.Feature + "=" + f.Value));
+            Assert.Equal(new[] { "KOSZ:Rozmiar=M", "KOSZ-L:Rozmiar=L", "KOSZ-XL:Rozmiar=XL" }, model.Combinations.Select(c => c.ProductData.Reference + ":" + c.ProductData.FeaturesForOrder.Single().Feature + "=" + c.ProductData.FeaturesForOrder.Single().Value));
         }
 
         [Fact]
