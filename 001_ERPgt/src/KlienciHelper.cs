@@ -86,13 +86,15 @@ namespace ERPgt
             {
                 if (klucz == ERozpoznajKontrahentaWg.Symbol)
                 {
-                    // This keyed overload always uses ShopRef, even when ShopID is set, so it can
-                    // miss contractors whose symbol was built from ShopID.
-                    kontrahent = Znajdz("eL:" + preKontrahent.ShopRef, klucz);
+                    string refVal = "eL:";
+                    if (preKontrahent.ShopID > 0) refVal += preKontrahent.ShopID.ToString();
+                    else refVal += preKontrahent.ShopRef;
+                    kontrahent = Znajdz(refVal, klucz);
                 }
                 else if (klucz == ERozpoznajKontrahentaWg.Nazwa)
                 {
-                    kontrahent = Znajdz(preKontrahent.CompanyName, klucz);
+                    if (!Funkcje.CzyPusty(preKontrahent.CompanyName))
+                        kontrahent = Znajdz(preKontrahent.CompanyName, klucz);
                     if (kontrahent == null)
                         kontrahent = Znajdz(preKontrahent.FirstName + " " + preKontrahent.LastName, klucz);
                 }
@@ -295,7 +297,7 @@ namespace ERPgt
                     if (Funkcje.CzyPusty(preKontrahent.Address.Name)) throw new Exception("Tworzony kontrahent nie może mieć pustej nazwy. Dodaj kontrahenta ręcznie do Subiekta lub uzupełnij nazwę na sklepie.");
 
                     kontrahent.Nazwa = preKontrahent.Address.Name;
-                    kontrahent.NIP = preKontrahent.VatID;
+                    kontrahent.NIP = preKontrahent.Address.VAT_ID;
                     kontrahent.NazwaPelna = preKontrahent.Address.Name;
                 }
 
@@ -354,7 +356,9 @@ namespace ERPgt
                 // default. The comparison ignores case because of ToUpper.
                 if (kraj != "POLSKA" && kraj != "POLAND" && kraj != "PL" && kraj != "PL-PL")
                 {
-                    kontrahent.AdrDostPanstwo = preKontrahent.Address.Country;
+                    Panstwo panstwo = SGTHelper.Panstwa().Where(p => p.Nazwa.ToUpper() == kraj || p.KodUE.ToUpper() == kraj).FirstOrDefault();
+                    if (panstwo != null) kontrahent.AdrDostPanstwo = panstwo.ID;
+                    else if (Worker != null) Worker.ReportProgress(-1, new WiadomoscLoga("Nie znaleziono Państwa o nazwie lub kodzie: " + preKontrahent.Address.Country, ERodzajInfo.Ostrzezenie));
                 }
 
                 kontrahent.AdresDostawy = true;
@@ -525,11 +529,14 @@ namespace ERPgt
                     kh.AdrDostKodPocztowy = preKontrahent.AddressDelivery.PostCode.Length > 10 ? preKontrahent.AddressDelivery.PostCode.Substring(0, 10) : preKontrahent.AddressDelivery.PostCode;
                     kh.AdrDostMiejscowosc = preKontrahent.AddressDelivery.City;
 
-                    // Only "POLSKA" is skipped here, ignoring case. Other Polish spellings are
-                    // written out as a foreign country name.
-                    if (preKontrahent.AddressDelivery.Country != "" && preKontrahent.AddressDelivery.Country.ToUpper() != "POLSKA")
+                    // Only "POLSKA" is skipped here, ignoring case. Other countries, and other Polish
+                    // spellings, are looked up by name or EU code.
+                    string krajDostawy = preKontrahent.AddressDelivery.Country.ToUpper();
+                    if (krajDostawy != "" && krajDostawy != "POLSKA")
                     {
-                        kh.AdrDostPanstwo = preKontrahent.AddressDelivery.Country;
+                        Panstwo panstwo = SGTHelper.Panstwa().Where(p => p.Nazwa.ToUpper() == krajDostawy || p.KodUE.ToUpper() == krajDostawy).FirstOrDefault();
+                        if (panstwo != null) kh.AdrDostPanstwo = panstwo.ID;
+                        else if (Worker != null) Worker.ReportProgress(-1, new WiadomoscLoga("Nie znaleziono Państwa o nazwie lub kodzie: " + preKontrahent.AddressDelivery.Country, ERodzajInfo.Ostrzezenie));
                     }
                 }
             }

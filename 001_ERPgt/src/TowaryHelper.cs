@@ -259,7 +259,7 @@ namespace ERPgt
                 // gathered later from the combinations.
                 preTowar = Konwertuj(towaryDlaModeluList.First(), false);
                 preTowar.Name = model.Nazwa;
-                OstatniaZmianaTowarow(towaryDlaModeluList);
+                preTowar.ErpDateEdited = OstatniaZmianaTowarow(towaryDlaModeluList);
 
                 //podłączanie zdjęć z kombinacji do tworzonego modelu
                 preTowar.DefaultImage = null;

@@ -219,9 +219,8 @@ namespace ERPgt
             kh.AdresDostawy = true;
 
             //ustawiamy dane
-            kh.AdrDostNazwa = preZamowienie.DeliveryAddress.City;
-            // The two name lines are joined with one space into the street field; the city is
-            // written to both the name and the town fields.
+            kh.AdrDostNazwa = preZamowienie.DeliveryAddress.Name;
+            // The two name lines are joined with one space into the street field.
             kh.AdrDostUlica = preZamowienie.DeliveryAddress.Name1Line + " " + preZamowienie.DeliveryAddress.Name2Line;
             kh.AdrDostKodPocztowy = preZamowienie.DeliveryAddress.PostCode;
             kh.AdrDostMiejscowosc = preZamowienie.DeliveryAddress.City;

@@ -16,13 +16,12 @@ namespace InsERT
         }
 
         /// <summary>
-        /// A new order (ZK) in the session's current warehouse, numbered on its first Zapisz.
+        /// A new order (ZK); its first Zapisz puts it in the session's current warehouse and numbers it.
         /// </summary>
         public SuDokument DodajZK()
         {
-            SuDokument dok = new SuDokument(sub.Baza, 0);
+            SuDokument dok = new SuDokument(sub.Baza, 0) { Sesja = sub };
             dok.W["dok_Typ"] = 16;
-            dok.W["dok_MagId"] = sub.MagazynId;
             dok.DataWystawienia = DateTime.Now;
             return dok;
         }
@@ -37,6 +36,7 @@ namespace InsERT
     {
         private readonly Baza baza;
         internal readonly Wiersz W;
+        internal Subiekt Sesja;
 
         internal SuDokument(Baza baza, int id)
         {
@@ -100,13 +100,15 @@ namespace InsERT
         }
 
         /// <summary>
-        /// The first save gives the document its id and its number "ZK n/year".
+        /// The first save gives the document the session's current warehouse, its id and its
+        /// number "ZK n/year".
         /// </summary>
         public void Zapisz()
         {
             Przelicz();
             if (Identyfikator == 0)
             {
+                W["dok_MagId"] = Sesja.MagazynId;
                 int rok = DataWystawienia.Year;
                 int nr = 1 + baza.Wiersze("SELECT dok_Nr, dok_DataWyst FROM dok__Dokument WHERE dok_Typ = ?", W["dok_Typ"])
                     .Where(w => ((DateTime)w["dok_DataWyst"]).Year == rok).Select(w => (int)w["dok_Nr"]).DefaultIfEmpty(0).Max();

@@ -52,7 +52,7 @@ namespace InsERT
         }
 
         /// <summary>
-        /// The session's current warehouse; new documents are made in it.
+        /// The session's current warehouse; new documents are stored in it on their first save.
         /// </summary>
         public int MagazynId
         {

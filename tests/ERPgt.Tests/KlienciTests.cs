@@ -59,7 +59,8 @@ namespace ERPgt.Tests
                 .Select(k => klienci.Znajdz(Baza.Klient(0, "Firma", "5261040828", "biuro@firma.pl"), k).Identyfikator));
             Assert.Equal(id, klienci.Znajdz(Baza.Klient(5, "", "", "")).Identyfikator);
             Assert.Equal(id, klienci.Znajdz(Baza.Klient(0, "", "", "biuro@firma.pl")).Identyfikator);
-            Assert.Equal("Anna Nowak", klienci.Znajdz("Anna Nowak", ERozpoznajKontrahentaWg.Nazwa).Nazwa);
+            Assert.Equal(id, klienci.Znajdz(Baza.Klient(5, "", "", ""), ERozpoznajKontrahentaWg.Symbol).Identyfikator);
+            Assert.Equal(new[] { "Anna Nowak", "Anna Nowak" }, new[] { klienci.Znajdz("Anna Nowak", ERozpoznajKontrahentaWg.Nazwa), klienci.Znajdz(Osoba(0, ""), ERozpoznajKontrahentaWg.Nazwa) }.Select(k => k.Nazwa));
             Assert.Null(klienci.Znajdz(Baza.Klient(99, "", "", "nikt@nigdzie.pl")));
             Assert.Throws<SystemException>(() => klienci.Znajdz("", ERozpoznajKontrahentaWg.NIP));
         }
@@ -113,6 +114,13 @@ namespace ERPgt.Tests
             Kontrahent kh = core.Sub.KontrahenciManager.Wczytaj(id);
             Assert.Equal(new object[] { true, "Anna Nowak", "Polna Długa 5", "00-950", "Kraków", "Warszawa" },
                 new object[] { kh.AdresDostawy, kh.AdrDostNazwa, kh.AdrDostUlica, kh.AdrDostKodPocztowy, kh.AdrDostMiejscowosc, kh.Miejscowosc });
+
+            // A foreign delivery address, given by DodajAdresDoKlienta and by Dodaj, gets the country's id.
+            dostawa.Address.Country = "Niemcy";
+            LinkerCustomer zagraniczny = Osoba(7, "anna@web.de");
+            zagraniczny.AddAddressDelivery(new LinkerAddress("Lindenweg", "Lindenweg", "80331", "München", "", "22") { Name = "Anna Nowak", Country = "DE" });
+            Assert.True(core.Klienci.DodajAdresDoKlienta(id, dostawa));
+            Assert.Equal(new[] { 2, 2 }, new[] { id, core.Klienci.Dodaj(zagraniczny) }.Select(k => Convert.ToInt32(core.Sub.KontrahenciManager.Wczytaj(k).AdrDostPanstwo)));
         }
 
         [Fact]

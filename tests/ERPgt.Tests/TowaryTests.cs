@@ -224,7 +224,7 @@ namespace ERPgt.Tests
             Assert.Equal(new[] { idModelu, idModelu }, lista[0].Combinations.Select(c => c.ERP_BaseProductID));
             Assert.Equal(2, lista[0].ProductData.Images.Count);
             Assert.Equal(new object[] { "Kubek biały", 100m, "Hurtownia Ceramiki", true }, new object[] { lista[2].ProductData.Name, lista[2].ProductData.PriceSell, lista[2].ProductData.SupplierName, lista[2].ProductData.Active });
-            Assert.True(lista[2].ProductData.ErpDateEdited > DateTime.Now.AddMinutes(-1));
+            Assert.All(new[] { lista[0], lista[2] }, p => Assert.True(p.ProductData.ErpDateEdited > DateTime.Now.AddMinutes(-1)));
             Assert.False(lista[3].ProductData.Active);
         }
 

@@ -30,10 +30,10 @@ namespace ERPgt.Tests
         /// The Z1 sequence as a caller runs it: two rows, a one-off service, shipping, delivery
         /// address, reservation, amount, payment, save and flag.
         /// </summary>
-        private static int Utworz(SGTHelperCore core, LinkerOrder z, List<WiadomoscLoga> log = null)
+        private static int Utworz(SGTHelperCore core, LinkerOrder z, List<WiadomoscLoga> log = null, int magazyn = 1)
         {
             ZamowieniaHelper zam = Helper(core, log ?? new List<WiadomoscLoga>());
-            core.Ustawienia.MagazynId = 1;
+            core.Ustawienia.MagazynId = magazyn;
             core.Ustawienia.KategoriaDokId = 3;
             int idTw = core.Towary.CzyIstniejeAsor(Baza.Produkt("KUB-01", ""));
             if (idTw < 0)
@@ -56,7 +56,7 @@ namespace ERPgt.Tests
         [Fact]
         public void Z1_Utworz_ZamowienieZPozycjamiTransportemIPlatnoscia()
         {
-            SGTHelperCore core = Baza.NowyRdzen();
+            SGTHelperCore core = Baza.NowyRdzen(out string plik);
             List<WiadomoscLoga> log = new List<WiadomoscLoga>();
 
             int id = Utworz(core, Zamowienie("ABC123", DateTime.Now));
@@ -65,10 +65,13 @@ namespace ERPgt.Tests
             LinkerOrder ponownie = Zamowienie("ABC123", DateTime.Now);
 
             Assert.True(id > 0);
-            Assert.Equal(new object[] { 50m, 50m, 4, true, 3, "ABC123 (77)", "77", "eL:5", "Długa II piętro" },
-                new object[] { dok.KwotaDoZaplaty, dok.PlatnoscPrzelewKwota, dok.Pozycje.Liczba, dok.Rezerwacja, dok.KategoriaId, dok.NumerOryginalny, dok.Podtytul, kh.Symbol, kh.AdrDostUlica });
+            Assert.Equal(new object[] { 50m, 50m, 4, true, 3, "ABC123 (77)", "77", "eL:5", "Długa II piętro", "5261040828", "Magazyn" },
+                new object[] { dok.KwotaDoZaplaty, dok.PlatnoscPrzelewKwota, dok.Pozycje.Liczba, dok.Rezerwacja, dok.KategoriaId, dok.NumerOryginalny, dok.Podtytul, kh.Symbol, kh.AdrDostUlica, kh.NIP, kh.AdrDostNazwa });
             Assert.Equal(0, Utworz(core, ponownie, log));
             Assert.Contains(log, w => w.Wiadomosc.Contains("już istnieje w Subiekcie pod numerem: ZK 1/"));
+            Baza.Sql(plik, "INSERT INTO sl_Magazyn (mag_Symbol, mag_Nazwa) VALUES ('SKL', 'Sklep')");
+            int wSklepie = Utworz(core, Zamowienie("SKL1", DateTime.Now), magazyn: 2);
+            Assert.Equal(wSklepie, Helper(core, log).ZnajdzWgNrOryg("SKL1 (77)", 16, 2).Id);
         }
 
         [Fact]
