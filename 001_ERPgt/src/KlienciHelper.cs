@@ -63,6 +63,7 @@ namespace ERPgt
                     string refVal = "eL:";
                     if (preKontrahent.ShopID > 0) refVal += preKontrahent.ShopID.ToString();
                     else refVal += preKontrahent.ShopRef;
+                    refVal = refVal.Length > 20 ? refVal.Substring(0, 20) : refVal;
 
                     try
                     {
@@ -89,6 +90,7 @@ namespace ERPgt
                     string refVal = "eL:";
                     if (preKontrahent.ShopID > 0) refVal += preKontrahent.ShopID.ToString();
                     else refVal += preKontrahent.ShopRef;
+                    refVal = refVal.Length > 20 ? refVal.Substring(0, 20) : refVal;
                     kontrahent = Znajdz(refVal, klucz);
                 }
                 else if (klucz == ERozpoznajKontrahentaWg.Nazwa)
@@ -149,7 +151,7 @@ namespace ERPgt
                     {
                         if (KhManager.IstniejeWg(wartosc, InsERT.KontrahentParamWyszukEnum.gtaKontrahentWgNip))
                         {
-                            kontrahent = KhManager.Wczytaj(wartosc);
+                            kontrahent = KhManager.WczytajKontrahentaWg(wartosc, InsERT.KontrahentParamWyszukEnum.gtaKontrahentWgNip);
                             if (kontrahent.Aktywny == false)
                             {
                                 kontrahent.Zamknij();
@@ -176,6 +178,7 @@ namespace ERPgt
                         iloscZnaleziona = 0;
                         while (tmpRs.EOF == false)
                         {
+                            if (kontrahent != null) kontrahent.Zamknij();
                             kontrahent = KhManager.Wczytaj(tmpRs.Fields["kh_Id"].Value);
                             iloscZnaleziona++;
                             tmpRs.MoveNext();
@@ -208,6 +211,7 @@ namespace ERPgt
                         iloscZnaleziona = 0;
                         while (tmpRs.EOF == false)
                         {
+                            if (kontrahent != null) kontrahent.Zamknij();
                             kontrahent = KhManager.Wczytaj(tmpRs.Fields["kh_Id"].Value);
                             iloscZnaleziona++;
                             tmpRs.MoveNext();
@@ -371,6 +375,12 @@ namespace ERPgt
                 }
                 catch (Exception ex)
                 {
+                    try
+                    {
+                        kontrahent.Zamknij();
+                    }
+                    catch { }
+
                     throw new Exception("Błąd dodawania adresu dostawy: " + ex.Message);
                 }
             }
@@ -522,7 +532,7 @@ namespace ERPgt
                 if (preKontrahent.AddressDelivery != null)
                 {
                     kh.AdresDostawy = true;
-                    kh.AdrDostNazwa = preKontrahent.AddressDelivery.Name != "" ? preKontrahent.AddressDelivery.Name : preKontrahent.AddressDelivery.Name;
+                    kh.AdrDostNazwa = preKontrahent.AddressDelivery.Name != "" ? preKontrahent.AddressDelivery.Name : preKontrahent.Address.Name;
                     kh.AdrDostUlica = preKontrahent.AddressDelivery.Name1Line + " " + preKontrahent.AddressDelivery.StreetNumber + " " + preKontrahent.AddressDelivery.LocalNumber;
                     // The post code is cut to 10 characters here, while PrzygotujDoZapisu already
                     // cut it to 8, so on the normal path this cut has no effect.

@@ -26,7 +26,7 @@ namespace ERPgt
                 if(Worker != null)
                 {
                     // Progress -1 carries a log message rather than a percentage.
-                    Worker.ReportProgress(-1, new WiadomoscLoga("Błąd podczas wczytywania towaru z Subiekta o ID=" + idTw.ToString() + ": " + ex.Message, ERodzajInfo.Informacja));
+                    Worker.ReportProgress(-1, new WiadomoscLoga("Błąd podczas wczytywania towaru z Subiekta o ID=" + idTw.ToString() + ": " + ex.Message, ERodzajInfo.Blad));
                 }
             }
             finally

@@ -120,6 +120,8 @@ namespace ERPgt
                 artModel.Symbol = tw.Symbol;
                 artModel.Nazwa = tw.Nazwa;
                 artModel.Opis = tw.Opis;
+                tw.Zamknij();
+                tw = null;
 
                 //teraz przygotowujemy listę wariantów
                 for (int i = 0; i < linkTw.Combinations.Count; i++)
@@ -458,7 +460,7 @@ namespace ERPgt
                 for (int i = 0; i < idTwmanuf.Count; i++)
                 {
                     //jeśli anulowano operację z poziomu Backgroundworkera, przerywamy
-                    if (Worker.CancellationPending)
+                    if (Worker != null && Worker.CancellationPending)
                     {
                         // On cancellation the loop stops and returns the names gathered so far as
                         // a partial list.
@@ -501,7 +503,7 @@ namespace ERPgt
             for (int i = 0; i < listaTw.Count; i++ )
             {
                 //jeśli anulowano operację z poziomu Backgroundworkera, przerywamy
-                if (Worker.CancellationPending)
+                if (Worker != null && Worker.CancellationPending)
                 {
                     break;
                 }
@@ -546,7 +548,7 @@ namespace ERPgt
                 for (int i = 0; i < idTwsupliers.Count; i++)
         	    {
                     //jeśli anulowano operację z poziomu Backgroundworkera, przerywamy
-                    if (Worker.CancellationPending)
+                    if (Worker != null && Worker.CancellationPending)
                     {
                         break;
                     }
@@ -585,7 +587,7 @@ namespace ERPgt
             for (int i = 0; i < listaTw.Count; i++)
             {
                 //jeśli anulowano operację z poziomu Backgroundworkera, przerywamy
-                if (Worker.CancellationPending)
+                if (Worker != null && Worker.CancellationPending)
                 {
                     break;
                 }
@@ -625,7 +627,7 @@ namespace ERPgt
 
             for (int i = 0; i < listaTw.Count; i++)
             {
-                if (Worker.CancellationPending)
+                if (Worker != null && Worker.CancellationPending)
                 {
                     break;
                 }

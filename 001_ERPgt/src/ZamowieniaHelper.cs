@@ -171,40 +171,40 @@ namespace ERPgt
             if (fp != null)
             {
                 #region Wpłacona kwota nie może przekroczyć kwoty do zapłaty
-                // Caps the paid amount at the amount due; the branches below use KwotaDoZaplaty
-                // directly, so the capped value only matters to this comparison.
+                // Caps the paid amount at the amount due; the branches below put the capped value
+                // into the chosen payment slot.
                 if (wartoscWplacona > Zamowienie.KwotaDoZaplaty)
                     wartoscWplacona = Zamowienie.KwotaDoZaplaty;
                 #endregion
 
-                // Typ values 0, 1, 3, 98 and 99 select which payment slot gets the full amount
-                // due. Any other Typ leaves all payment slots untouched without an error.
+                // Typ values 0, 1, 3, 98 and 99 select which payment slot gets the paid amount.
+                // Any other Typ leaves all payment slots untouched without an error.
                 if (fp.Typ == 0)// gt_TerminyPlatnosci
                 {
                     if (fp.ID > 0)
                         Zamowienie.PlatnoscKredytId = fp.ID;
                     
-                    Zamowienie.PlatnoscKredytKwota = Zamowienie.KwotaDoZaplaty;
+                    Zamowienie.PlatnoscKredytKwota = wartoscWplacona;
                 }
                 else if (fp.Typ == 1)// gt_FormyPlatnosci
                 {
                     Zamowienie.PlatnoscKartaId = fp.ID;
 
-                    Zamowienie.PlatnoscKartaKwota = Zamowienie.KwotaDoZaplaty;
+                    Zamowienie.PlatnoscKartaKwota = wartoscWplacona;
                 }
                 else if (fp.Typ == 3) // gt_Lokaty
                 {
                     Zamowienie.PlatnoscRatyId = fp.ID;
                     
-                    Zamowienie.PlatnoscRatyKwota = Zamowienie.KwotaDoZaplaty;
+                    Zamowienie.PlatnoscRatyKwota = wartoscWplacona;
                 }
                 else if (fp.Typ == 98) //gt_Zapłata Przelewem
                 {
-                    Zamowienie.PlatnoscPrzelewKwota = Zamowienie.KwotaDoZaplaty;
+                    Zamowienie.PlatnoscPrzelewKwota = wartoscWplacona;
                 }
                 else if (fp.Typ == 99) //gt_Zapłata Gotówką
                 {
-                    Zamowienie.PlatnoscGotowkaKwota = Zamowienie.KwotaDoZaplaty;
+                    Zamowienie.PlatnoscGotowkaKwota = wartoscWplacona;
                 }
             }
             else

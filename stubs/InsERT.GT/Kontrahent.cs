@@ -17,15 +17,18 @@ namespace InsERT
         }
 
         /// <summary>
-        /// Loads by id (a number), or by symbol, or failing that by NIP (a text).
+        /// Loads by id (a number) or by symbol (a text).
         /// </summary>
         public Kontrahent Wczytaj(object wartosc)
         {
             if (!(wartosc is string tekst))
                 return new Kontrahent(baza, Convert.ToInt32(wartosc));
-            if (IstniejeWg(tekst, KontrahentParamWyszukEnum.gtaKontrahentWgSymbolu))
-                return new Kontrahent(baza, (int)baza.Wiersze("SELECT kh_Id FROM kh__Kontrahent WHERE kh_Symbol = ?", tekst)[0]["kh_Id"]);
-            return new Kontrahent(baza, IdWgNip(tekst));
+            return new Kontrahent(baza, (int)baza.Wiersze("SELECT kh_Id FROM kh__Kontrahent WHERE kh_Symbol = ?", tekst)[0]["kh_Id"]);
+        }
+
+        public Kontrahent WczytajKontrahentaWg(string wartosc, KontrahentParamWyszukEnum parametr)
+        {
+            return parametr == KontrahentParamWyszukEnum.gtaKontrahentWgNip ? new Kontrahent(baza, IdWgNip(wartosc)) : Wczytaj(wartosc);
         }
 
         public bool IstniejeWg(string wartosc, KontrahentParamWyszukEnum parametr)

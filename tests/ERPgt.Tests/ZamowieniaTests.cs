@@ -95,6 +95,21 @@ namespace ERPgt.Tests
         }
 
         [Fact]
+        public void Z1_DodajFormePlatnosci_WplaconaCzescKwoty()
+        {
+            SGTHelperCore core = Baza.NowyRdzen();
+            ZamowieniaHelper zam = Helper(core, new List<WiadomoscLoga>());
+            LinkerOrder z = Zamowienie("CZ1", DateTime.Now);
+
+            zam.Przygotuj(z);
+            zam.DodajPozycje(core.Towary.Dodaj(Baza.Produkt("KUB-01", "Kubek")), z.Products[0]);
+            zam.DodajFormePlatnosci(z, 10m);
+            SuDokument dok = core.Sub.SuDokumentyManager.Wczytaj(zam.Zapisz(z));
+
+            Assert.Equal(new[] { 24.6m, 10m }, new[] { dok.KwotaDoZaplaty, dok.PlatnoscPrzelewKwota });
+        }
+
+        [Fact]
         public void Z1_Skasuj_PorzuconeZamowienieNieZostajeWBazie()
         {
             SGTHelperCore core = Baza.NowyRdzen();
