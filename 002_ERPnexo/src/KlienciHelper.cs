@@ -156,7 +156,7 @@ namespace ERPnexo
                 // EU VAT defaults are set only for EU members other than Polska with a non-empty
                 // VatID; the EU number is the country code followed by the raw VatID, e.g. "DE" +
                 // "123456789".
-                if (panstwo.Nazwa.ToLower() != "polska" && panstwo.CzlonekUE == true && preKontrahent.VatID != "")
+                if (panstwo.Nazwa.ToLower() != "polska" && panstwo.CzlonekUE == true && !string.IsNullOrEmpty(preKontrahent.VatID))
                 {
                     ITransakcjeHandlowe TransakcjeManager = Sfera.PodajObiektTypu<ITransakcjeHandlowe>();
                     podmiot.Dane.NIPUE = panstwo.KodPanstwaUE + preKontrahent.VatID;
@@ -171,7 +171,7 @@ namespace ERPnexo
                 nowePanstwo.Dane.Nazwa = preKontrahent.Address.Country;
 
                 if (nowePanstwo.Zapisz() == true) adres.Panstwo = nowePanstwo.Dane;
-                else nowePanstwo.Dispose();
+                nowePanstwo.Dispose();
             }
 
             string symbol = "";
@@ -296,7 +296,7 @@ namespace ERPnexo
                     if (panstwo != null)
                     {
                         podstawowy.Panstwo = panstwo;
-                        if (panstwo.Nazwa.ToLower() != "polska" && panstwo.CzlonekUE == true && preKontrahent.VatID != "")
+                        if (panstwo.Nazwa.ToLower() != "polska" && panstwo.CzlonekUE == true && !string.IsNullOrEmpty(preKontrahent.VatID))
                         {
                             ITransakcjeHandlowe TransakcjeManager = Sfera.PodajObiektTypu<ITransakcjeHandlowe>();
                             kontrahs.Dane.NIPUE = panstwo.KodPanstwaUE + preKontrahent.VatID;
@@ -312,7 +312,7 @@ namespace ERPnexo
                         nowePanstwo.Dane.Nazwa = preKontrahent.Address.Country;
 
                         if (nowePanstwo.Zapisz() == true) podstawowy.Panstwo = nowePanstwo.Dane;
-                        else nowePanstwo.Dispose();
+                        nowePanstwo.Dispose();
                     }
 
                     IRodzajeKontaktuDaneDomyslne rodzajeKontaktuManager = Sfera.PodajObiektTypu<IRodzajeKontaktu>().DaneDomyslne;

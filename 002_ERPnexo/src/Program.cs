@@ -253,8 +253,8 @@ namespace ERPnexo
             try
             {
                 // Only the first barcode is used, cut to 64 characters, and it goes on the base
-                // unit of measure.
-                if (preTowar.BarCodes.Count > 0)
+                // unit of measure; an empty one leaves the unit's codes as they are.
+                if (preTowar.BarCodes.Count > 0 && preTowar.BarCodes[0] != "")
                 {
                     string kodKreskowy = preTowar.BarCodes[0].Length > 64 ? preTowar.BarCodes[0].Substring(0, 64) : preTowar.BarCodes[0];
                     JednostkaMiaryAsortymentu pdjm = asor.JednostkiMiary.PobierzPodstawowaJednostkaMiary();

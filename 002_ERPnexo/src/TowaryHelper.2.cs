@@ -37,13 +37,14 @@ namespace ERPnexo
                     f = asortyment.Model;
                 }
             }
-            using (IModel mim = model.Znajdz(f))
+            // With no model found there are no model photos; the combinations' own are still read.
+            using (IModel mim = f != null ? model.Znajdz(f) : null)
             {
                 // A limit of zero or less skips all photo loading, including the combinations'
                 // photos.
                 if (NexoUstawienia.Towary_ZDJECIA_MAX > 0)
                 {
-                    for (int i = 0; i < mim.Dane.MediaDokumenty.Count; i++)
+                    for (int i = 0; mim != null && i < mim.Dane.MediaDokumenty.Count; i++)
                     {
                         // Because && binds tighter than ||, this stops on cancellation, or when
                         // the image list is full and a default image is already set. Until a main
@@ -95,9 +96,15 @@ namespace ERPnexo
                 LinkerProduct productBase = new LinkerProduct(tw);
                 productBase.ProductData.ErpDateEdited = NajstarszaDataModyfikacji(asortmenty[0].Id);
                 products.Add(productBase);
+                if (productBase.ProductData.FeaturesForOrder.Count > 0)
+                {
+                    productBase.Combinations.Add(new LinkerProductCombination(productBase.ProductData));
+                    productBase.ErpIdsOfCombinations.Add(productBase.ProductData.ErpID);
+                }
 
-                // The first item always starts a product. Later items with the same name as the
-                // previous one join it as combinations.
+                // The first item always starts a product, and like every new product below lists
+                // itself as its first combination when it has order features. Later items with the
+                // same name as the previous one join it as combinations.
                 for (int i = 1; i < max; i++)
                 {
                     tw = Konwertuj(asortmenty[i].Id
@@ -157,14 +164,18 @@ namespace ERPnexo
                     asortyment.AutoSymbol();
                 }
                 int i = 1;
+                string symbolBazowy = asortyment.Dane.Symbol;
                 while (asortymenty.Dane.WyszukajPoSymbolu(asortyment.Dane.Symbol)!=null)
                 {
                     // If the symbol fits, "(i)" is appended, giving at most 64 characters. For
                     // example, with i = 5 a 61-character symbol becomes 64. Otherwise the symbol
                     // is first cut to 61, 59, 57 or 55 characters for one to four digit values of
                     // i, then suffixed.
-                    if(asortyment.Dane.Symbol.Length<= (62-Rozszerzenia.IleCyfr(i)))
-                        asortyment.Dane.Symbol = asortyment.Dane.Symbol + "(" + i.ToString() + ")" ;
+                    if(symbolBazowy.Length<= (62-Rozszerzenia.IleCyfr(i)))
+                    {
+                        asortyment.Dane.Symbol = symbolBazowy + "(" + i.ToString() + ")" ;
+                        i+=1;
+                    }
                     else
                     {
                         if (i<10)
@@ -252,11 +263,15 @@ namespace ERPnexo
                     asortyment.Dane.Symbol = symbol;
                 }
                 int i = 1;
+                string symbolBazowy = asortyment.Dane.Symbol;
                 // Duplicate symbols are resolved with the same length rules as in Dodaj.
                 while (asortymenty.Dane.WyszukajPoSymbolu(asortyment.Dane.Symbol) != null)
                 {
-                    if (asortyment.Dane.Symbol.Length <= (62 - Rozszerzenia.IleCyfr(i)))
-                        asortyment.Dane.Symbol = asortyment.Dane.Symbol + "(" + i.ToString() + ")";
+                    if (symbolBazowy.Length <= (62 - Rozszerzenia.IleCyfr(i)))
+                    {
+                        asortyment.Dane.Symbol = symbolBazowy + "(" + i.ToString() + ")";
+                        i += 1;
+                    }
                     else
                     {
                         if (i < 10)

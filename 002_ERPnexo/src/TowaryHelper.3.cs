@@ -136,7 +136,7 @@ namespace ERPnexo
                     linkTw.BarCodes.Clear();
                     linkTw.BarCodes.Add(aEAN.Wartosc);
                 }
-                if (DBNull.Value.Equals(asor.PelnaCharakterystyka) == false)
+                if (asor.PelnaCharakterystyka != null)
                 {
                     linkTw.DescriptionHTML = asor.PelnaCharakterystyka.Replace("\r\n", "<br />");
                 }

@@ -312,6 +312,7 @@ namespace ERPnexo
             }
             catch (Exception e)
             {
+                model.Dispose();
                 throw new Exception("Błąd przy uzupełnianiu właściwości modelu: " + e.Message);
             }
             InsERT.Moria.ModelDanych.WlasciwoscModelu wlasciwoscModelu = null;
@@ -340,6 +341,8 @@ namespace ERPnexo
                         wlasciwoscModelu = daneModelu.WlasciwosciModelu.Where(w => w.Wlasciwosc.Symbol.ToLower() == wlasciwosc.Symbol.ToLower()).FirstOrDefault();
                     }
                 }
+                else
+                    model.Dispose();
                 return wlasciwoscModelu;
             }
             catch (Exception e)

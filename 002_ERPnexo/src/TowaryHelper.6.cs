@@ -58,23 +58,21 @@ namespace ERPnexo
                 {
                     try
                     {
-                        // The using block disposes the created feature on exit; szukanaCecha keeps
-                        // its data so the Id check further down still works.
-                        using (Cecha = Cechy.Utworz())
+                        // The created feature stays open for the link below and is disposed after
+                        // it, as a found one is.
+                        Cecha = Cechy.Utworz();
+                        Cecha.Dane.Nazwa = preWlasciwosc.WartoscWlasciwosci;
+                        if (Cecha.Zapisz())
                         {
-                            Cecha.Dane.Nazwa = preWlasciwosc.WartoscWlasciwosci;
-                            if (Cecha.Zapisz())
-                            {
-                                // Keeps the saved entity so its Id is available for the link check
-                                // below.
-                                szukanaCecha = Cecha.Dane;
-                            }
-                            else
-                            {
-                                Cecha.WypiszBledy();
-                                Cecha.Dispose();
-                                throw new Exception(Rozszerzenia.getBledy());
-                            }
+                            // Keeps the saved entity so its Id is available for the link check
+                            // below.
+                            szukanaCecha = Cecha.Dane;
+                        }
+                        else
+                        {
+                            Cecha.WypiszBledy();
+                            Cecha.Dispose();
+                            throw new Exception(Rozszerzenia.getBledy());
                         }
                     }
                     catch (Exception ex)
@@ -101,13 +99,16 @@ namespace ERPnexo
                     }
                     catch (Exception ex)
                     {
+                        Cecha.Dispose();
+                        Wl.Dispose();
                         throw new Exception("Błąd podczas dodawania cechy do właściwości " + preWlasciwosc.WartoscWlasciwosci + ": " + ex.Message);
                     }
 
                     if (!Cecha.Zapisz())
                     {
-                        Wl.WypiszBledy();
+                        Cecha.WypiszBledy();
                         Cecha.Dispose();
+                        Wl.Dispose();
                         throw new Exception("Błąd podczas zapisywania właściwości modelu " + preWlasciwosc.WartoscWlasciwosci + ": " + Rozszerzenia.getBledy());
                     }
                 }
@@ -389,10 +390,10 @@ namespace ERPnexo
 
             using (DbConnection DBConn = Sfera.PodajObiektTypu<InsERT.Mox.DatabaseAccess.IDbConnectionFactory>().CreateConnection(DbConnectionFlags.DontProfile | DbConnectionFlags.UseSfera))
             {
-                // Rows are sorted newest first and only the first is read, so the result is the
-                // latest modification among the Ids. An empty list produces "IN ()", which the
+                // Rows are sorted oldest first and only the first is read, so the result is the
+                // earliest modification among the Ids. An empty list produces "IN ()", which the
                 // server rejects; the catch then leaves DateTime.Now.
-                string SqlQuery = "SELECT Naglowek_Zmieniono FROM ModelDanychContainer.Asortymenty WHERE ID IN (" + String.Join(",", idiki) + ") ORDER BY Naglowek_Zmieniono DESC;";
+                string SqlQuery = "SELECT Naglowek_Zmieniono FROM ModelDanychContainer.Asortymenty WHERE ID IN (" + String.Join(",", idiki) + ") ORDER BY Naglowek_Zmieniono ASC;";
                 try
                 {
                     using (DbCommand SqlCmd = DBConn.CreateCommand())

@@ -73,11 +73,13 @@ namespace ERPnexo.Tests
             int pierwszy = Klienci.Dodaj(Klient(15, "a@a.pl", "A"));
             Podmiot drugi = Zapisany(Klienci.Dodaj(Klient(15, "b@b.pl", "B", "Niemcy", "DE811")));
             Podmiot trzeci = Zapisany(Klienci.Dodaj(Klient(15, "c@c.pl", "C", "Islandia")));
+            Podmiot bezNipu = Zapisany(Klienci.Dodaj(Klient(16, "d@d.pl", "D", "Niemcy", null)));
 
             Assert.Equal(("eL:15_2", "DEDE811", true), (drugi.Sygnatura.PelnaSygnatura, drugi.NIPUE, drugi.PodatnikUE));
             Assert.NotNull(drugi.DomyslnaTransakcjaHandlowaSprzedaz);
             Assert.Equal(("eL:15_3", "Islandia"), (trzeci.Sygnatura.PelnaSygnatura, trzeci.AdresPodstawowy.Panstwo.Nazwa));
             Assert.Equal(pierwszy, Klienci.CzyIstnieje("eL:15", ERozpoznaj_KlientowWg.Symbol));
+            Assert.Equal(("", false), (bezNipu.NIPUE, bezNipu.PodatnikUE));
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ERPnexo.eLinkerSupport;
+using InsERT.Moria.Asortymenty;
 using LinkerObjects;
 using Xunit;
 
@@ -80,6 +81,25 @@ namespace ERPnexo.Tests
         }
 
         [Fact]
+        public void J1_ProduktyStare_PierwszyZCechamiToKombinacja_ZdjeciaBezModelu()
+        {
+            LinkerProductBase m = Produkt("KOSZ-M", "Koszulka");
+            m.Images.Add(new byte[] { 7 });
+            int idM = Towary.Dodaj(m);
+            LinkerProductBase l = Produkt("KOSZ-L", "Koszulka");
+            l.Images.Add(new byte[] { 6 });
+            int idL = Towary.Dodaj(l);
+            Towary.DodajCecheDoTowaru(idM, "Rozmiar:M");
+            Towary.DodajCecheDoTowaru(idL, "Rozmiar:L");
+
+            LinkerProduct produkt = Towary.PobierzLinkerProducts_Stare().Single();
+            Assert.Equal(new[] { idM, idL }, produkt.ErpIdsOfCombinations);
+            Towary.Pobierz_Zdjecia(produkt);
+            Assert.Empty(Wiadomosci);
+            Assert.Equal(new[] { new byte[] { 7 }, new byte[] { 6 } }, produkt.ProductData.Images);
+        }
+
+        [Fact]
         public void J2_Dodaj_ZapisujeWszystkoCoWyslano()
         {
             int id = Towary.Dodaj(PelnyProdukt());
@@ -88,6 +108,8 @@ namespace ERPnexo.Tests
             Assert.Equal("", Towary.warningiOperacji);
             NiesieWyslane(Towary.Konwertuj(id));
             Assert.True(NexoHelper.Klienci.CzyIstnieje("Hurtownia X", ERozpoznaj_KlientowWg.Nazwa) > 0);
+            Uchwyt.PodajObiektTypu<IAsortymenty>().Dane.Wszystkie().Single(a => a.Id == id).PelnaCharakterystyka = null;
+            Assert.Equal("", Towary.Konwertuj(id).DescriptionHTML);
         }
 
         [Fact]
@@ -112,6 +134,7 @@ namespace ERPnexo.Tests
             zmiana.Name = "Kubek czarny";
             zmiana.PriceSell = 21m;
             zmiana.FeaturesForDescription[0].Value = "Czarny";
+            zmiana.BarCodes[0] = "";
             zmiana.ShopDateUpdated = new DateTime(2026, 5, 4, 10, 30, 0);
 
             Assert.True(Towary.Aktualizuj(id, zmiana), Towary.erroryOperacji);
@@ -121,6 +144,7 @@ namespace ERPnexo.Tests
             Assert.Contains(odczytany.FeaturesForDescription, f => f.Value == "Czarny");
             Assert.Equal(zmiana.ShopDateUpdated, Towary.NajstarszaDataModyfikacji(id));
             Assert.Equal(new[] { new byte[] { 4, 5 } }, odczytany.Images);
+            Assert.Equal(id, Towary.CzyIstnieje("5901234123457", ERozpozaj_TowaryWg.KodKreskowy));
         }
 
         [Fact]
@@ -196,7 +220,7 @@ namespace ERPnexo.Tests
             Assert.True(Towary.AktualizujDateModyfikacji(idL, data));
 
             Assert.Equal(data, Towary.NajstarszaDataModyfikacji(id));
-            Assert.Equal(pozniej, Towary.NajstarszaDataModyfikacji(new List<int> { id, drugi }));
+            Assert.Equal(data, Towary.NajstarszaDataModyfikacji(new List<int> { id, drugi }));
             Assert.Equal(new DateTime(1900, 1, 1), Towary.NajstarszaDataModyfikacji(new List<int> { 999 }));
             Assert.Equal(data, Towary.NajstarszaDataModyfikacjiAsor(Produkt("kub-1", "")));
             Assert.Equal(data, Towary.NajstarszaDataModyfikacji(Produkt("KUB-1", "")));
