@@ -5,6 +5,7 @@ using PrestaAPI.Lib;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using AuxEntities = PrestaAPI.Entities.AuxEntities;
@@ -617,7 +618,10 @@ namespace PrestaAPI
                 // date added.
                 linkTw.ProductData.ShopDateAdded = DateTime.Parse(prestaProduct.date_add);
                 linkTw.ProductData.ShopDateUpdated = linkTw.ProductData.ShopDateAdded;
-                DateTime.TryParse(prestaProduct.date_upd, out linkTw.ProductData.ShopDateUpdated);
+                if (DateTime.TryParse(prestaProduct.date_upd, out DateTime dataAktualizacji))
+                {
+                    linkTw.ProductData.ShopDateUpdated = dataAktualizacji;
+                }
                 linkTw.ProductData.ShopID = (int)prestaProduct.id.Value;
                 linkTw.ProductData.ShopIsVirtual = (prestaProduct.is_virtual > 0) ? true : false;
                 linkTw.ProductData.ShopOnSale = (prestaProduct.on_sale > 0) ? true : false;
@@ -848,7 +852,13 @@ namespace PrestaAPI
                     OnPostepPrac(i + 1, comb.associations.images.Count, "Pobieranie zdjęć kombinacji");
                     pMain.Images.Add(imgFact.GetProductImage(prestaProduct.id.Value, comb.associations.images[i].id));
                 }
-                catch (Exception) { }
+                catch (Exception ex)
+                {
+                    if (Worker != null)
+                    {
+                        Worker.ReportProgress(1, new WiadomoscLoga("Błąd podczas pobierania zdjęcia kombinacji: " + ex.Message, ERodzajInfo.Ostrzezenie));
+                    }
+                }
             }
             // Combinations share the product's feature list object rather than a copy.
             pMain.FeaturesForDescription = linkTw.ProductData.FeaturesForDescription;
@@ -1374,10 +1384,10 @@ namespace PrestaAPI
             {
                 PobierzStawkiVAT();
             }
-            // The cast to int drops the fraction before any replacement runs, so the Replace calls
-            // never see a separator; a rate of 0.23 becomes "0", and the match below is a
-            // substring search of "0" in the group names.
-            string szukanaFrazaVat = ((int)linkTw.TaxRate).ToString().Replace(".", ",").Replace(",0000", "").Replace(",000", "").Replace(",00", "").Replace(",0", "");
+            // A rate stored as a fraction (0.23) is taken as percent (23) first; the cast to int
+            // then drops any fraction, so the Replace calls never see a separator, and the match
+            // below is a substring search of the phrase in the group names.
+            string szukanaFrazaVat = ((int)(linkTw.TaxRate < 1 ? linkTw.TaxRate * 100 : linkTw.TaxRate)).ToString().Replace(".", ",").Replace(",0000", "").Replace(",000", "").Replace(",00", "").Replace(",0", "");
             // Only active, non-deleted groups can match; the first group whose name contains the
             // phrase wins, so several groups sharing the phrase are resolved by list order.
             tax_rule_group vatToUpdate = StawkiVat.Where(s => s.name.Contains(szukanaFrazaVat) && s.active > 0 && s.deleted == 0).FirstOrDefault();
@@ -1734,7 +1744,8 @@ namespace PrestaAPI
                             feature = new product_feature();
                             feature.name.Add(nazwaCechy);
                             // New features and values are created on the fly, matched by name in
-                            // the configured language, case-insensitively.
+                            // the configured language, case-insensitively, and cached for the
+                            // next product.
                             feature = featFac.Add(feature);
                             CechyProduktow.Add(feature);
                         }
@@ -1751,6 +1762,7 @@ namespace PrestaAPI
                             wartosc.id_feature = feature.id;
                             wartosc.value.Add(nazwaWartosci);
                             wartosc = featValFac.Add(wartosc);
+                            WartosciCechProduktow.Add(wartosc);
                         }
                         if(feature != null && wartosc != null)
                         {
@@ -1909,8 +1921,8 @@ namespace PrestaAPI
                         try
                         {
                             specific_price sp = new specific_price();
-                            sp.from = linkTw.SpecificPrices[i].DateFrom.ToString();
-                            sp.to = linkTw.SpecificPrices[i].DateTo.ToString();
+                            sp.from = linkTw.SpecificPrices[i].DateFrom.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                            sp.to = linkTw.SpecificPrices[i].DateTo.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
                             sp.from_quantity = linkTw.SpecificPrices[i].PriceFromQuantity;
                             sp.price = linkTw.SpecificPrices[i].PriceBuy;
                             // Stored as a fixed amount off the regular price: regular 100.00 and
@@ -2191,6 +2203,7 @@ namespace PrestaAPI
                         if (option == null)
                         {
                             option = DodajAtrybut(linkComb.FeaturesForOrder[i].Feature);
+                            AtrybutyProduktow.Add(option);
                         }
                         if (option != null)
                         {
@@ -2200,6 +2213,7 @@ namespace PrestaAPI
                                 // option.id.Value is read here because DodajAtrybut throws rather
                                 // than return an option without an id.
                                 value = DodajWartoscAtrybutu((int)option.id.Value, linkComb.FeaturesForOrder[i].Value);
+                                WartosciAtrybutowProduktow.Add(value);
                             }
                             AuxEntities.product_option_value combiOpt = new AuxEntities.product_option_value();
                             combiOpt.id = value.id.Value;
@@ -2289,8 +2303,8 @@ namespace PrestaAPI
                         try
                         {
                             specific_price sp = new specific_price();
-                            sp.from = linkComb.SpecificPrices[i].DateFrom.ToString();
-                            sp.to = linkComb.SpecificPrices[i].DateTo.ToString();
+                            sp.from = linkComb.SpecificPrices[i].DateFrom.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                            sp.to = linkComb.SpecificPrices[i].DateTo.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
                             sp.from_quantity = linkComb.SpecificPrices[i].PriceFromQuantity;
                             sp.price = linkComb.SpecificPrices[i].PriceBuy;
                             sp.reduction = linkComb.PriceSell - linkComb.SpecificPrices[i].PriceSell;

@@ -136,12 +136,12 @@ namespace PrestaAPI
 
             stock_available sa = null;
 
-            // Without a combination ID this returns the first stock row of the product, which need
-            // not be the parent row.
+            // Without a combination ID this returns the product's own stock row
+            // (id_product_attribute 0).
             if (idComb > 0)
                 sa = Stany.Where(s => s.id_product == idProduct && s.id_product_attribute == idComb).FirstOrDefault();
             else
-                sa = Stany.Where(s => s.id_product == idProduct).FirstOrDefault();
+                sa = Stany.Where(s => s.id_product == idProduct && s.id_product_attribute == 0).FirstOrDefault();
 
             return sa;
         }
@@ -178,10 +178,10 @@ namespace PrestaAPI
 
                     if (stan != null && stan.quantity != stanNowy)
                     {
-                        // If the same stock record is already queued, the new quantity is added to
-                        // it rather than replacing it. For example, 3 queued plus 5 gives 8.
+                        // If the same stock record is already queued, the new quantity replaces the
+                        // queued one. For example, 3 queued and then 5 gives 5.
                         if (StanyDoZmiany.Where(s => s.id == stan.id).FirstOrDefault() != null)
-                            stan.quantity += stanNowy;
+                            stan.quantity = stanNowy;
                         else
                         {
                             stan.quantity = stanNowy;
@@ -229,19 +229,19 @@ namespace PrestaAPI
         public int WyslijStany(Boolean demo = false)
         {
 
-            if(StanyDoZmiany.Count > 0)
+            if(StanyDoZmiany != null && StanyDoZmiany.Count > 0)
             {
-                // Each queued combination quantity is added to its parent row
-                // (id_product_attribute 0) in the cached list. For example, a parent at 2 and
-                // combinations at 4 and 6 become 12. The parent is only sent if it is in the queue
-                // itself.
+                // The parent row (id_product_attribute 0) of each queued combination is set in the
+                // cached list to the sum of its combination rows there. For example, a parent at 2
+                // and combinations at 4 and 6 become 10. The parent is only sent if it is in the
+                // queue itself.
                 for (int i = 0; i < StanyDoZmiany.Count; i++)
                 {
                     if (StanyDoZmiany[i].id_product_attribute > 0)
                     {
                         var parent = Stany.Where(s => s.id_product == StanyDoZmiany[i].id_product && s.id_product_attribute == 0).FirstOrDefault();
 
-                        parent.quantity += StanyDoZmiany[i].quantity;
+                        parent.quantity = Stany.Where(s => s.id_product == parent.id_product && s.id_product_attribute > 0).Sum(s => s.quantity);
                     }
                 }
 
@@ -296,8 +296,9 @@ namespace PrestaAPI
 
                 Dictionary<String, String> dict = new Dictionary<string, string>();
                 dict.Add("id_product", productId.ToString());
+                dict.Add("id_product_attribute", "0");
 
-                // Filtering by id_product alone assumes the first row returned is the main one.
+                // Filtering by id_product and id_product_attribute 0 gives the main row.
                 var stanGlowny = StanyManager.GetByFilter(dict, null, null).FirstOrDefault();
 
                 stanGlowny.quantity = suma;

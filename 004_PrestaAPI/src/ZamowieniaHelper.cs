@@ -201,7 +201,7 @@ namespace PrestaAPI
             // customer account, then the invoice address. The delivery address is used only when
             // both are missing, so every customer ends up with an address whenever the order has a
             // delivery address.
-            if (customer.Address == null && retVal.DeliveryAddress != null)
+            if (customer != null && customer.Address == null && retVal.DeliveryAddress != null)
                 customer.AddAddress(retVal.DeliveryAddress);
 
             retVal.Products = PobierzProduktyZamowienia(order);
@@ -353,7 +353,7 @@ namespace PrestaAPI
                 catch (Exception)
                 {
                 }
-                retVal.Active = true;
+                retVal.Active = prestaCustomer.active > 0 ? true : false;
                 retVal.CompanyName = prestaCustomer.company;
                 retVal.Email = prestaCustomer.email;
                 retVal.FirstName = prestaCustomer.firstname;
@@ -465,7 +465,7 @@ namespace PrestaAPI
                         {
                             product_option_value prestaOptionValue =
                                 ProductOptionValueManager.Get(comb.associations.product_option_values[i].id);
-                            product_option prestaOption =
+                            product_option prestaOption = prestaOptionValue == null ? null :
                                 ProductOptionManager.Get(prestaOptionValue.id_attribute_group.Value);
 
                             if (prestaOption != null && prestaOptionValue != null)

@@ -215,13 +215,16 @@ namespace PrestaAPI.Tests
             Assert.Equal(2, zapisany.associations.images.Count);
             Assert.Equal(new ImageFactory(Sklep.Url, Sklep.Klucz).GetProductImage(p.id.Value, zapisany.id_default_image.Value), Sklep.Obraz(1));
             Assert.Single(ceny.GetIdsByFilter(new Dictionary<string, string> { { "id_product", p.id.ToString() } }));
+            Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd") + " 00:00:00", ceny.GetByFilter(new Dictionary<string, string> { { "id_product", p.id.ToString() } }).Single().from);
 
             linkTw.ProductData.Name = "Kubek zmieniony";
             linkTw.ProductData.PriceSell = 55.5m;
+            linkTw.ProductData.TaxRate = 0.23m;
             Assert.True(h.Aktualizuj(zapisany, linkTw));
 
             product poAktualizacji = h.CzyIstnieje((int)p.id.Value);
             Assert.Equal(("Kubek zmieniony", "kubek-zmieniony", 55.5m), (Nazwa(poAktualizacji.name), Nazwa(poAktualizacji.link_rewrite), poAktualizacji.price));
+            Assert.Equal(1, poAktualizacji.id_tax_rules_group);
             Assert.Equal(2, poAktualizacji.associations.images.Count);
             Assert.Single(ceny.GetIdsByFilter(new Dictionary<string, string> { { "id_product", p.id.ToString() } }));
 
@@ -232,6 +235,19 @@ namespace PrestaAPI.Tests
             product koncowy = h.CzyIstnieje((int)p.id.Value);
             Assert.Equal((12.34m, 5m), (koncowy.price, koncowy.wholesale_price));
             Assert.Empty(koncowy.associations.images);
+        }
+
+        [Fact]
+        public void P7_NowaWartoscCechyDodanaRaz()
+        {
+            ProduktyHelper h = Sklep.Produkty();
+            string cecha = Sklep.Unikalny("Cecha");
+
+            for (int i = 0; i < 2; i++)
+                h.Dodaj(new LinkerProduct(new LinkerProductBase { Reference = Sklep.Unikalny("P7C"), Name = "Kubek", FeaturesForDescription = { new ProductFeatureForDescription(cecha, "Biały") } }));
+
+            product_feature nowa = h.PobierzCechyProduktow().Single(c => Nazwa(c.name) == cecha);
+            Assert.Single(h.PobierzWartosciCechProduktow(), w => w.id_feature == nowa.id);
         }
 
         [Fact]
@@ -266,6 +282,21 @@ namespace PrestaAPI.Tests
             Assert.Empty(bez.associations.combinations);
             Assert.Single(bez.associations.stock_availables);
             Assert.Null(h.Kombinacja_Istnieje(czerwony));
+        }
+
+        [Fact]
+        public void P8_NowyAtrybutKombinacjiDodanyRaz()
+        {
+            ProduktyHelper h = Sklep.Produkty();
+            string atrybut = Sklep.Unikalny("Atrybut");
+            LinkerProduct linkTw = new LinkerProduct(new LinkerProductBase { Reference = Sklep.Unikalny("P8A"), Name = "Kubek" });
+            product p = h.Dodaj(linkTw);
+
+            for (int i = 0; i < 2; i++)
+                h.Kombinacje_Dodaj(p, new LinkerProductBase { Reference = Sklep.Unikalny("P8A"), Name = "Kubek", FeaturesForOrder = { new ProductFeatureForOrder(atrybut, "S") } }, linkTw.ExistingImages, i == 0);
+
+            product_option grupa = h.PobierzAtrybutyProduktow().Single(a => Nazwa(a.name) == atrybut);
+            Assert.Single(h.PobierzWartosciAtrybutowProduktow(), w => w.id_attribute_group == grupa.id);
         }
     }
 }

@@ -28,18 +28,24 @@ namespace PrestaAPI.Tests
             Assert.Contains(s.PobierzStany(), r => r.id_product == prostyId && r.id_product_attribute == 0);
             Assert.Contains(s.PobierzProdukty(), r => r.reference == prosty);
             Assert.Contains(s.PobierzKombinacje(), r => r.id == kombinacjaId && r.id_product == p.id);
+            s.DodajDoWyslania(2, new LinkerProductBase { Reference = prosty });
             s.DodajDoWyslania(5, new LinkerProductBase { Reference = prosty.ToUpper() });
             Assert.Equal(1, s.WyslijStany());
             s.PobierzStany();
             s.DodajDoWyslania(4, linkTw.ProductData, new LinkerProductBase { Reference = linkTw.Combinations[0].ProductData.Reference });
             s.DodajDoWyslania(7, linkTw.ProductData, new LinkerProductBase { Reference = linkTw.Combinations[1].ProductData.Reference.ToLower() });
             Assert.Equal(2, s.WyslijStany());
+            s.PobierzStany();
+            s.DodajDoWyslania(10, linkTw.ProductData);
+            s.DodajDoWyslania(3, linkTw.ProductData, new LinkerProductBase { Reference = linkTw.Combinations[0].ProductData.Reference });
+            Assert.Equal(2, s.WyslijStany());
 
             s.CzyscPamiec();
+            Assert.Equal(0, s.WyslijStany());
             Assert.Equal(5m, s.ZnajdzStan((int)prostyId).quantity);
             Assert.Equal(7m, s.ZnajdzStan((int)p.id.Value, (int)kombinacjaId).quantity);
             Dictionary<string, string> filtr = new Dictionary<string, string> { { "id_product", p.id.ToString() } };
-            Assert.Equal(new[] { 0m, 4m, 7m }, new StockAvailableFactory(Sklep.Url, Sklep.Klucz).GetByFilter(filtr).Select(r => r.quantity));
+            Assert.Equal(new[] { 10m, 3m, 7m }, new StockAvailableFactory(Sklep.Url, Sklep.Klucz).GetByFilter(filtr).Select(r => r.quantity));
             Assert.Equal(0, s.WyslijStany());
         }
 
