@@ -28,7 +28,7 @@ namespace ERPgt.Tests
 
         /// <summary>
         /// The Z1 sequence as a caller runs it: two rows, a one-off service, shipping, delivery
-        /// address, reservation, amount, payment, save and flag.
+        /// address, reservation, amount, a part paid, save and flag.
         /// </summary>
         private static int Utworz(SGTHelperCore core, LinkerOrder z, List<WiadomoscLoga> log = null, int magazyn = 1)
         {
@@ -46,7 +46,7 @@ namespace ERPgt.Tests
             zam.DodajAdresDostawy(z);
             zam.UstawStatusZK(StatusyZK.Rezerwuj);
             zam.UstawKwoteDoZaplaty(50m);
-            zam.DodajFormePlatnosci(z, 50m);
+            zam.DodajFormePlatnosci(z, 20m);
             Assert.Equal(4, zam.IlePozycji());
             int id = zam.Zapisz(z);
             zam.PrzypiszFlage(id, z.Status);
@@ -65,7 +65,7 @@ namespace ERPgt.Tests
             LinkerOrder ponownie = Zamowienie("ABC123", DateTime.Now);
 
             Assert.True(id > 0);
-            Assert.Equal(new object[] { 50m, 50m, 4, true, 3, "ABC123 (77)", "77", "eL:5", "Długa II piętro", "5261040828", "Magazyn" },
+            Assert.Equal(new object[] { 50m, 20m, 4, true, 3, "ABC123 (77)", "77", "eL:5", "Długa II piętro", "5261040828", "Magazyn" },
                 new object[] { dok.KwotaDoZaplaty, dok.PlatnoscPrzelewKwota, dok.Pozycje.Liczba, dok.Rezerwacja, dok.KategoriaId, dok.NumerOryginalny, dok.Podtytul, kh.Symbol, kh.AdrDostUlica, kh.NIP, kh.AdrDostNazwa });
             Assert.Equal(0, Utworz(core, ponownie, log));
             Assert.Contains(log, w => w.Wiadomosc.Contains("już istnieje w Subiekcie pod numerem: ZK 1/"));
@@ -92,21 +92,6 @@ namespace ERPgt.Tests
 
             Assert.Equal(new[] { 2, 2 }, new[] { dok.Pozycje.Liczba, (int)((SuPozycja)dok.Pozycje[2]).IloscJm });
             Assert.Equal(24.6m, dok.KwotaDoZaplaty);
-        }
-
-        [Fact]
-        public void Z1_DodajFormePlatnosci_WplaconaCzescKwoty()
-        {
-            SGTHelperCore core = Baza.NowyRdzen();
-            ZamowieniaHelper zam = Helper(core, new List<WiadomoscLoga>());
-            LinkerOrder z = Zamowienie("CZ1", DateTime.Now);
-
-            zam.Przygotuj(z);
-            zam.DodajPozycje(core.Towary.Dodaj(Baza.Produkt("KUB-01", "Kubek")), z.Products[0]);
-            zam.DodajFormePlatnosci(z, 10m);
-            SuDokument dok = core.Sub.SuDokumentyManager.Wczytaj(zam.Zapisz(z));
-
-            Assert.Equal(new[] { 24.6m, 10m }, new[] { dok.KwotaDoZaplaty, dok.PlatnoscPrzelewKwota });
         }
 
         [Fact]
