@@ -44,16 +44,16 @@ namespace LinkerObjects
         /// </summary>
         public List<ProductFeatureForDescription> GetFeaturesForDescription()
         {
-            List<ProductFeatureForDescription> dus = new List<ProductFeatureForDescription>();
+            List<ProductFeatureForDescription> features = new List<ProductFeatureForDescription>();
 
             if (ProductData != null)
             {
                 for (int i = 0; i < ProductData.FeaturesForDescription.Count; i++)
                 {
-                    if (!dus.Any(f => f.Feature.ToLower() == ProductData.FeaturesForDescription[i].Feature.ToLower()
+                    if (!features.Any(f => f.Feature.ToLower() == ProductData.FeaturesForDescription[i].Feature.ToLower()
                         && f.Value.ToLower() == ProductData.FeaturesForDescription[i].Value.ToLower()))
                     {
-                        dus.Add(ProductData.FeaturesForDescription[i]);
+                        features.Add(ProductData.FeaturesForDescription[i]);
                     }
                 }
             }
@@ -65,16 +65,16 @@ namespace LinkerObjects
                 {
                     for (int i = 0; i < Combinations[k].ProductData.FeaturesForDescription.Count; i++)
                     {
-                        if (!dus.Any(f => f.Feature.ToLower() == Combinations[k].ProductData.FeaturesForDescription[i].Feature.ToLower()
+                        if (!features.Any(f => f.Feature.ToLower() == Combinations[k].ProductData.FeaturesForDescription[i].Feature.ToLower()
                             && f.Value.ToLower() == Combinations[k].ProductData.FeaturesForDescription[i].Value.ToLower()))
                         {
-                            dus.Add(Combinations[k].ProductData.FeaturesForDescription[i]);
+                            features.Add(Combinations[k].ProductData.FeaturesForDescription[i]);
                         }
                     }
                 }
             }
 
-            return dus;
+            return features;
         }
 
         /// <summary>
@@ -82,16 +82,16 @@ namespace LinkerObjects
         /// </summary>
         public List<ProductFeatureForOrder> GetFeaturesForOrder()
         {
-            List<ProductFeatureForOrder> dus = new List<ProductFeatureForOrder>();
+            List<ProductFeatureForOrder> features = new List<ProductFeatureForOrder>();
 
             if (ProductData != null)
             {
                 for (int i = 0; i < ProductData.FeaturesForOrder.Count; i++)
                 {
-                    if (!dus.Any(f => f.Feature.ToLower() == ProductData.FeaturesForOrder[i].Feature.ToLower()
+                    if (!features.Any(f => f.Feature.ToLower() == ProductData.FeaturesForOrder[i].Feature.ToLower()
                         && f.Value.ToLower() == ProductData.FeaturesForOrder[i].Value.ToLower()))
                     {
-                        dus.Add(ProductData.FeaturesForOrder[i]);
+                        features.Add(ProductData.FeaturesForOrder[i]);
                     }
                 }
             }
@@ -102,16 +102,16 @@ namespace LinkerObjects
                 {
                     for (int i = 0; i < Combinations[k].ProductData.FeaturesForOrder.Count; i++)
                     {
-                        if (!dus.Any(f => f.Feature.ToLower() == Combinations[k].ProductData.FeaturesForOrder[i].Feature.ToLower()
+                        if (!features.Any(f => f.Feature.ToLower() == Combinations[k].ProductData.FeaturesForOrder[i].Feature.ToLower()
                             && f.Value.ToLower() == Combinations[k].ProductData.FeaturesForOrder[i].Value.ToLower()))
                         {
-                            dus.Add(Combinations[k].ProductData.FeaturesForOrder[i]);
+                            features.Add(Combinations[k].ProductData.FeaturesForOrder[i]);
                         }
                     }
                 }
             }
 
-            return dus;
+            return features;
         }
 
         /// <summary>

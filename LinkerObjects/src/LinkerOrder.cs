@@ -60,13 +60,13 @@ namespace LinkerObjects
         /// </summary>
         public List<LinkerProductBase> GetProductBases()
         {
-            List<LinkerProductBase> dus = new List<LinkerProductBase>();
+            List<LinkerProductBase> productBases = new List<LinkerProductBase>();
 
             for (int i = 0; i < Products.Count; i++)
             {
                 // Linear lookup, so the method is quadratic in the row count. A row with a null
                 // Product throws.
-                if (dus.Where(x => x.ShopID == Products[i].Product.IdProduct).FirstOrDefault() == null)
+                if (productBases.Where(x => x.ShopID == Products[i].Product.IdProduct).FirstOrDefault() == null)
                 {
                     LinkerProductBase toAdd = new LinkerProductBase();
                     toAdd.Reference = Products[i].Product.Reference;
@@ -74,14 +74,14 @@ namespace LinkerObjects
                     toAdd.ShopID = Products[i].Product.IdProduct;
 
                     // Null or empty EANs are skipped so BarCodes holds only real codes.
-                    if (Products[i].Product.Ean != null && Products[i].Product.Ean.ToString() != "")
+                    if (Products[i].Product.Ean != null && Products[i].Product.Ean != "")
                         toAdd.BarCodes.Add(Products[i].Product.Ean);
 
-                    dus.Add(toAdd);
+                    productBases.Add(toAdd);
                 }
             }
 
-            return dus;
+            return productBases;
         }
     }
 }

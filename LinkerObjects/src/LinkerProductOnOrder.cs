@@ -31,7 +31,7 @@ namespace LinkerObjects
 
             // A null or empty reference is built from the ids: product 12 gives "12", with
             // combination 5 gives "12_5". Combination ids of 0 or less are left out.
-            if ((Reference == null) || (Reference != null && Reference == ""))
+            if (Reference == null || Reference == "")
             {
                 this.Reference = IdProduct.ToString();
                 if (IdCombination > 0) this.Reference = this.Reference + "_" + IdCombination.ToString();
