@@ -18,7 +18,7 @@ namespace PrestaAPI.Tests
         }
 
         [Fact]
-        public void P1_PobieraSlownikiSklepu()
+        public void PobieraSlownikiSklepu()
         {
             string nazwa = Sklep.Unikalny("Slownik");
             new ManufacturerFactory(Sklep.Url, Sklep.Klucz).Add(new manufacturer { name = nazwa, active = 1 });
@@ -44,7 +44,7 @@ namespace PrestaAPI.Tests
         }
 
         [Fact]
-        public void P2_DodajeBrakujacychProducentowIDostawcowPoNazwie()
+        public void DodajeBrakujacychProducentowIDostawcowPoNazwie()
         {
             string producent = Sklep.Unikalny("Producent");
             string dostawca = Sklep.Unikalny("Dostawca");
@@ -61,7 +61,7 @@ namespace PrestaAPI.Tests
         }
 
         [Fact]
-        public void P3_DodajeBrakujaceCechyIAtrybuty()
+        public void DodajeBrakujaceCechyIAtrybuty()
         {
             string cecha = Sklep.Unikalny("Cecha");
             string atrybut = Sklep.Unikalny("Atrybut");
@@ -79,15 +79,15 @@ namespace PrestaAPI.Tests
         }
 
         [Fact]
-        public void P4_ListujeProduktyWszystkieIKategorii()
+        public void ListujeProduktyWszystkieIKategorii()
         {
             CategoryFactory kategorie = new CategoryFactory(Sklep.Url, Sklep.Klucz);
             long kat = kategorie.Add(new category { id_parent = 2, name = { new language { id = 1, Value = "Kubki" } } }).id.Value;
             long pusta = kategorie.Add(new category { id_parent = 2, name = { new language { id = 1, Value = "Pusta" } } }).id.Value;
             ProduktyHelper h = Sklep.Produkty();
             h.PobierzKategorie();
-            List<string> wKategorii = new List<string> { Sklep.Unikalny("P4"), Sklep.Unikalny("P4") };
-            string poza = Sklep.Unikalny("P4");
+            List<string> wKategorii = new List<string> { Sklep.Unikalny("Lista"), Sklep.Unikalny("Lista") };
+            string poza = Sklep.Unikalny("Lista");
             foreach (string r in wKategorii)
                 h.Dodaj(new LinkerProduct(new LinkerProductBase { Reference = r, Name = "Nazwa " + r, ShopCategoriesID = { (int)kat }, ShopCategoryDefaultID = (int)kat }));
             h.Dodaj(new LinkerProduct(new LinkerProductBase { Reference = poza, Name = "Nazwa " + poza }));
@@ -104,10 +104,10 @@ namespace PrestaAPI.Tests
         }
 
         [Fact]
-        public void P5_ZnajdujeProduktPoIdReferencjiNazwieIEan()
+        public void ZnajdujeProduktPoIdReferencjiNazwieIEan()
         {
             ProduktyHelper h = Sklep.Produkty();
-            LinkerProduct linkTw = Sklep.NowyProdukt(Sklep.Unikalny("P5"));
+            LinkerProduct linkTw = Sklep.NowyProdukt(Sklep.Unikalny("Szukany"));
             long id = Sklep.WyslijProdukt(h, linkTw).id.Value;
             LinkerProductBase d = linkTw.ProductData;
 
@@ -124,7 +124,7 @@ namespace PrestaAPI.Tests
         }
 
         [Fact]
-        public void P5_SzukaniePoEanBezKoduZwracaBlad()
+        public void SzukaniePoEanBezKoduZwracaBlad()
         {
             ProduktyHelper h = Sklep.Produkty();
 
@@ -135,7 +135,7 @@ namespace PrestaAPI.Tests
         }
 
         [Fact]
-        public void P5_KilkaProduktowOTejSamejReferencjiToBlad()
+        public void KilkaProduktowOTejSamejReferencjiToBlad()
         {
             ProduktyHelper h = Sklep.Produkty();
             string reference = Sklep.Unikalny("DUP");
@@ -147,10 +147,10 @@ namespace PrestaAPI.Tests
         }
 
         [Fact]
-        public void P6_PobieraProduktZKombinacjamiIZdjeciami()
+        public void PobieraProduktZKombinacjamiIZdjeciami()
         {
             ProduktyHelper h = Sklep.Produkty();
-            LinkerProduct wyslany = Sklep.NowyProdukt(Sklep.Unikalny("P6"));
+            LinkerProduct wyslany = Sklep.NowyProdukt(Sklep.Unikalny("Pobrany"));
             product p = Sklep.WyslijProdukt(h, wyslany);
             h.PobierzProducentow();
             h.PobierzDostawcow();
@@ -191,10 +191,10 @@ namespace PrestaAPI.Tests
         }
 
         [Fact]
-        public void P7_WysylaProduktDodajPotemAktualizuj()
+        public void WysylaProduktDodajPotemAktualizuj()
         {
             ProduktyHelper h = Sklep.Produkty();
-            LinkerProduct linkTw = Sklep.NowyProdukt(Sklep.Unikalny("P7"));
+            LinkerProduct linkTw = Sklep.NowyProdukt(Sklep.Unikalny("Wysylany"));
             h.DodajProducentow(new List<string> { "Acme" });
             h.DodajDostawcow(new List<string> { "Hurtownia" });
             h.DodajCechy(linkTw.GetFeaturesForDescription());
@@ -238,23 +238,23 @@ namespace PrestaAPI.Tests
         }
 
         [Fact]
-        public void P7_NowaWartoscCechyDodanaRaz()
+        public void NowaWartoscCechyDodanaRaz()
         {
             ProduktyHelper h = Sklep.Produkty();
             string cecha = Sklep.Unikalny("Cecha");
 
             for (int i = 0; i < 2; i++)
-                h.Dodaj(new LinkerProduct(new LinkerProductBase { Reference = Sklep.Unikalny("P7C"), Name = "Kubek", FeaturesForDescription = { new ProductFeatureForDescription(cecha, "Biały") } }));
+                h.Dodaj(new LinkerProduct(new LinkerProductBase { Reference = Sklep.Unikalny("KubekCechy"), Name = "Kubek", FeaturesForDescription = { new ProductFeatureForDescription(cecha, "Biały") } }));
 
             product_feature nowa = h.PobierzCechyProduktow().Single(c => Nazwa(c.name) == cecha);
             Assert.Single(h.PobierzWartosciCechProduktow(), w => w.id_feature == nowa.id);
         }
 
         [Fact]
-        public void P8_KombinacjeDodajZnajdzAktualizujWyczysc()
+        public void KombinacjeDodajZnajdzAktualizujWyczysc()
         {
             ProduktyHelper h = Sklep.Produkty();
-            LinkerProduct linkTw = Sklep.NowyProdukt(Sklep.Unikalny("P8"));
+            LinkerProduct linkTw = Sklep.NowyProdukt(Sklep.Unikalny("Kombinacje"));
             product p = Sklep.WyslijProdukt(h, linkTw);
             CombinationFactory kombinacje = new CombinationFactory(Sklep.Url, Sklep.Klucz);
             LinkerProductBase czerwony = linkTw.Combinations[0].ProductData;
@@ -285,15 +285,15 @@ namespace PrestaAPI.Tests
         }
 
         [Fact]
-        public void P8_NowyAtrybutKombinacjiDodanyRaz()
+        public void NowyAtrybutKombinacjiDodanyRaz()
         {
             ProduktyHelper h = Sklep.Produkty();
             string atrybut = Sklep.Unikalny("Atrybut");
-            LinkerProduct linkTw = new LinkerProduct(new LinkerProductBase { Reference = Sklep.Unikalny("P8A"), Name = "Kubek" });
+            LinkerProduct linkTw = new LinkerProduct(new LinkerProductBase { Reference = Sklep.Unikalny("KubekAtrybutu"), Name = "Kubek" });
             product p = h.Dodaj(linkTw);
 
             for (int i = 0; i < 2; i++)
-                h.Kombinacje_Dodaj(p, new LinkerProductBase { Reference = Sklep.Unikalny("P8A"), Name = "Kubek", FeaturesForOrder = { new ProductFeatureForOrder(atrybut, "S") } }, linkTw.ExistingImages, i == 0);
+                h.Kombinacje_Dodaj(p, new LinkerProductBase { Reference = Sklep.Unikalny("KubekAtrybutu"), Name = "Kubek", FeaturesForOrder = { new ProductFeatureForOrder(atrybut, "S") } }, linkTw.ExistingImages, i == 0);
 
             product_option grupa = h.PobierzAtrybutyProduktow().Single(a => Nazwa(a.name) == atrybut);
             Assert.Single(h.PobierzWartosciAtrybutowProduktow(), w => w.id_attribute_group == grupa.id);

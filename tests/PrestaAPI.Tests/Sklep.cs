@@ -111,8 +111,8 @@ namespace PrestaAPI.Tests
         }
 
         /// <summary>
-        /// Sends a product with its combinations the way a caller does: dictionaries first (P1,
-        /// P2, P3), then Dodaj (P7) and Kombinacje_Dodaj (P8). Returns the stored product.
+        /// Sends a product with its combinations the way a caller does: dictionaries first, then
+        /// Dodaj and Kombinacje_Dodaj. Returns the stored product.
         /// </summary>
         public static product WyslijProdukt(ProduktyHelper h, LinkerProduct linkTw)
         {

@@ -15,12 +15,12 @@ namespace PrestaAPI.Tests
         }
 
         [Fact]
-        public void ST1_KolejkujeIWysylaStanyProduktuIKombinacji()
+        public void KolejkujeIWysylaStanyProduktuIKombinacji()
         {
             ProduktyHelper h = Sklep.Produkty();
-            string prosty = Sklep.Unikalny("ST1");
+            string prosty = Sklep.Unikalny("Stan");
             long prostyId = NowyProduktBezKombinacji(h, prosty);
-            LinkerProduct linkTw = Sklep.NowyProdukt(Sklep.Unikalny("ST1K"));
+            LinkerProduct linkTw = Sklep.NowyProdukt(Sklep.Unikalny("StanKomb"));
             product p = Sklep.WyslijProdukt(h, linkTw);
             long kombinacjaId = p.associations.combinations[1].id;
             StanyHelper s = Sklep.Stany();
@@ -50,12 +50,12 @@ namespace PrestaAPI.Tests
         }
 
         [Fact]
-        public void ST1_DopasowaniePoIdZReferencji()
+        public void DopasowaniePoIdZReferencji()
         {
             ProduktyHelper h = Sklep.Produkty();
-            string prosty = Sklep.Unikalny("ST1ID");
+            string prosty = Sklep.Unikalny("StanId");
             long prostyId = NowyProduktBezKombinacji(h, prosty);
-            product p = Sklep.WyslijProdukt(h, Sklep.NowyProdukt(Sklep.Unikalny("ST1IDK")));
+            product p = Sklep.WyslijProdukt(h, Sklep.NowyProdukt(Sklep.Unikalny("StanIdKomb")));
             long kombinacjaId = p.associations.combinations[0].id;
             StanyHelper s = Sklep.Stany();
             s.PobierzStany();
@@ -71,7 +71,7 @@ namespace PrestaAPI.Tests
         }
 
         [Fact]
-        public void ST1_WersjaDemoWysylaNajwyzej10()
+        public void WersjaDemoWysylaNajwyzej10()
         {
             ProductFactory produkty = new ProductFactory(Sklep.Url, Sklep.Klucz);
             List<string> referencje = Enumerable.Range(0, 11).Select(i => Sklep.Unikalny("DEMO")).ToList();
@@ -87,10 +87,10 @@ namespace PrestaAPI.Tests
         }
 
         [Fact]
-        public void ST2_StanGlownyToSumaKombinacji()
+        public void StanGlownyToSumaKombinacji()
         {
             ProduktyHelper h = Sklep.Produkty();
-            product p = Sklep.WyslijProdukt(h, Sklep.NowyProdukt(Sklep.Unikalny("ST2")));
+            product p = Sklep.WyslijProdukt(h, Sklep.NowyProdukt(Sklep.Unikalny("StanGlowny")));
             StockAvailableFactory stany = new StockAvailableFactory(Sklep.Url, Sklep.Klucz);
             Dictionary<string, string> filtr = new Dictionary<string, string> { { "id_product", p.id.ToString() } };
             List<stock_available> wiersze = stany.GetByFilter(filtr);

@@ -35,7 +35,7 @@ namespace PrestaAPI.Tests
         }
 
         [Fact]
-        public void O1_ListujeIdZamowienWszystkieIOdNumeru()
+        public void ListujeIdZamowienWszystkieIOdNumeru()
         {
             long pierwsze = NoweZamowienie().id;
             long drugie = NoweZamowienie().id;
@@ -51,7 +51,7 @@ namespace PrestaAPI.Tests
         }
 
         [Fact]
-        public void O2_PobieraZamowienieJakoLinkerOrder()
+        public void PobieraZamowienieJakoLinkerOrder()
         {
             (long id, string reference, product p) = NoweZamowienie();
             ZamowieniaHelper z = Sklep.Zamowienia();
@@ -78,7 +78,7 @@ namespace PrestaAPI.Tests
         }
 
         [Fact]
-        public void O3_StatusyZamowien()
+        public void StatusyZamowien()
         {
             ZamowieniaHelper z = Sklep.Zamowienia();
 
@@ -95,7 +95,7 @@ namespace PrestaAPI.Tests
         }
 
         [Fact]
-        public void O4_SumaWplatZaZamowienie()
+        public void SumaWplatZaZamowienie()
         {
             string reference = NoweZamowienie().reference;
             ZamowieniaHelper z = Sklep.Zamowienia();
