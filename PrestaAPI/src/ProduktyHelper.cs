@@ -893,7 +893,7 @@ namespace PrestaAPI
                         int imgCount = imgsPresta.Count;                        
                         // The default image counts toward the IlePobieracZdjec limit because the
                         // loop index includes it.
-                        for (int i = 0, ii = Ustawienia.IlePobieracZdjec; i < imgCount && i < ii; i++)
+                        for (int i = 0, maxZdjec = Ustawienia.IlePobieracZdjec; i < imgCount && i < maxZdjec; i++)
                         {
                             if (Worker != null && Worker.CancellationPending)
                             {
@@ -1798,7 +1798,7 @@ namespace PrestaAPI
             ImageFactory imgFac = new ImageFactory(url, user);
             List<LinkerImage> ImgStore = PobierzZdjeciaProduktu(product);
             bool zdjecieIstnieje = false;
-            int nowaDefYD =  -1;
+            int idDomyslnegoZdjecia =  -1;
             if(linkTw.ProductData.DefaultImage != null)
             {
                 // The default image is appended to Images so it is uploaded like the rest; this
@@ -1827,7 +1827,7 @@ namespace PrestaAPI
                         //jezeli to to domyslne
                         if (LinkFunctions.UnsafeCompare(imgLocal.Image, linkTw.ProductData.DefaultImage))
                         {
-                            nowaDefYD = imgLocal.ImageId;
+                            idDomyslnegoZdjecia = imgLocal.ImageId;
                         }
                         break;
                     }
@@ -1852,9 +1852,9 @@ namespace PrestaAPI
             {
                 // A matched existing default image keeps its id; otherwise the last image listed
                 // by the shop becomes the default.
-                if(nowaDefYD > 0)
+                if(idDomyslnegoZdjecia > 0)
                 {
-                    product.id_default_image = nowaDefYD;
+                    product.id_default_image = idDomyslnegoZdjecia;
                 }
                 else
                 {
@@ -2127,9 +2127,9 @@ namespace PrestaAPI
             // The combination must be saved first so it has an id; special prices and image links
             // below need it.
             Kombinacja = combFac.Add(Kombinacja);
-            AuxEntities.combinations km6 = new AuxEntities.combinations();
-            km6.id = Kombinacja.id.Value;
-            product.associations.combinations.Add(km6);
+            AuxEntities.combinations nowaKombinacjaProduktu = new AuxEntities.combinations();
+            nowaKombinacjaProduktu.id = Kombinacja.id.Value;
+            product.associations.combinations.Add(nowaKombinacjaProduktu);
             try
             {
                 // Failures in special prices or images are reported but do not undo the saved
