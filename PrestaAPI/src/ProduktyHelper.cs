@@ -118,9 +118,9 @@ namespace PrestaAPI
         {
             Dostawcy = null;
             OnPostepPrac(1, 1, "Pobieranie dostawców ze sklepu");
-            SupplierFactory manFac = new SupplierFactory(url, user);
+            SupplierFactory sprFac = new SupplierFactory(url, user);
             Dostawcy = new List<supplier>();
-            Dostawcy = manFac.GetAll();
+            Dostawcy = sprFac.GetAll();
             if (Worker != null)
             {
                 Worker.ReportProgress(1, new WiadomoscLoga("Pobrano dostawców ze sklepu", ERodzajInfo.Sukces));
@@ -152,8 +152,8 @@ namespace PrestaAPI
             Kategorie = null;
             OnPostepPrac(1, 1, "Pobieranie kategorii ze sklepu");
             Kategorie = new List<category>();
-            CategoryFactory manSup = new CategoryFactory(url, user);
-            Kategorie = manSup.GetAll();
+            CategoryFactory katFac = new CategoryFactory(url, user);
+            Kategorie = katFac.GetAll();
             if (Worker != null)
             {
                 Worker.ReportProgress(1, new WiadomoscLoga("Pobrano kategorie ze sklepu", ERodzajInfo.Sukces));
@@ -186,8 +186,8 @@ namespace PrestaAPI
             WartosciCechProduktow = null;
             OnPostepPrac(1, 1, "Pobieranie wartości cech ze sklepu");
             WartosciCechProduktow = new List<product_feature_value>();
-            ProductFeatureValueFactory cecheFactory = new ProductFeatureValueFactory(url, user);
-            WartosciCechProduktow = cecheFactory.GetAll().ToList();
+            ProductFeatureValueFactory featValFac = new ProductFeatureValueFactory(url, user);
+            WartosciCechProduktow = featValFac.GetAll().ToList();
             if (Worker != null)
             {
                 Worker.ReportProgress(1, new WiadomoscLoga("Pobrano wartości cech ze sklepu", ERodzajInfo.Sukces));
@@ -220,8 +220,8 @@ namespace PrestaAPI
             WartosciAtrybutowProduktow = null;
             OnPostepPrac(1, 1, "Pobieranie wartości atrybutów ze sklepu");
             WartosciAtrybutowProduktow = new List<product_option_value>();
-            ProductOptionValueFactory optionFactory = new ProductOptionValueFactory(url, user);
-            WartosciAtrybutowProduktow = optionFactory.GetAll().ToList();
+            ProductOptionValueFactory optValFac = new ProductOptionValueFactory(url, user);
+            WartosciAtrybutowProduktow = optValFac.GetAll().ToList();
             if (Worker != null)
             {
                 Worker.ReportProgress(1, new WiadomoscLoga("Pobrano wartości atrybutów ze sklepu", ERodzajInfo.Sukces));
@@ -2032,14 +2032,14 @@ namespace PrestaAPI
             {
                 if(linkComb.Reference.Contains("_"))
                 {
-                    string tworzKod = Functions.Pobierz_IdProduktu(linkComb.Reference);
-                    var prest = CzyIstnieje(tworzKod, ERozpoznawajWg.KodProduktu);
+                    string kodProduktu = Functions.Pobierz_IdProduktu(linkComb.Reference);
+                    var prest = CzyIstnieje(kodProduktu, ERozpoznawajWg.KodProduktu);
                     if(prest != null)
                     {
                         int IdProduktu = (int)prest.id.Value;
-                        string tworzIdKombinacji = Functions.Pobierz_IdKombinacji(linkComb.Reference);
+                        string tekstIdKombinacji = Functions.Pobierz_IdKombinacji(linkComb.Reference);
                         int IdKombinacji = -1;
-                        int.TryParse(tworzIdKombinacji, out IdKombinacji);
+                        int.TryParse(tekstIdKombinacji, out IdKombinacji);
                         if (IdProduktu > 0 && IdKombinacji > 0)
                         {
                             filters = new Dictionary<string, string> { { "id_product", IdProduktu.ToString() }, { "id", IdKombinacji.ToString() } };
