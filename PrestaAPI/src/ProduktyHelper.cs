@@ -2189,7 +2189,7 @@ namespace PrestaAPI
                 {
                     combination.supplier_reference = linkComb.SupplierReference;
                 }
-                combination.minimal_quantity = (long)linkComb.MinimalQuantity;
+                combination.minimal_quantity = linkComb.MinimalQuantity;
                 for (int i = 0; i < linkComb.FeaturesForOrder.Count; i++)
                 {
                     if (Worker.CancellationPending)

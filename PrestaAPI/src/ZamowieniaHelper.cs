@@ -208,7 +208,7 @@ namespace PrestaAPI
 
             // The shop id and cart id are narrowed from long to int.
             retVal.ShopID = (int)order.id;
-            retVal.ShopCartID = (int)order.id_cart; ;
+            retVal.ShopCartID = (int)order.id_cart;
             retVal.ShopOrderInvoiceNumber = order.invoice_number.ToString();
             retVal.ShopOrderNumber = order.reference;
             // The status name is picked in the language set by Ustawienia.IdJezyka. First() throws
