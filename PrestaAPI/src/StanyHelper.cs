@@ -97,11 +97,11 @@ namespace PrestaAPI
 
             if (pr == null)
             {
-                var xid = Functions.Pobierz_IdProduktu(linkTw.Reference);
+                var idZReferencji = Functions.Pobierz_IdProduktu(linkTw.Reference);
 
                 int idParsed = -1;
 
-                if (int.TryParse(xid, out idParsed))
+                if (int.TryParse(idZReferencji, out idParsed))
                     pr = ProduktyProste.Where(p => ( p.id == idParsed && p.name.Where(l => l.id == Ustawienia.IdJezyka).First().Value.ToLower() == linkTw.Name.ToLower())).FirstOrDefault();
             }
 
@@ -114,19 +114,19 @@ namespace PrestaAPI
                 PobierzKombinacje();
 
             // Combinations fall back to the ID alone, with no name check.
-            combination pr = KombinacjeProste.Where(p => p.reference.ToLower() == linkTw.Reference.ToLower()).FirstOrDefault();
+            combination cb = KombinacjeProste.Where(p => p.reference.ToLower() == linkTw.Reference.ToLower()).FirstOrDefault();
 
-            if (pr == null)
+            if (cb == null)
             {
-                var xid = Functions.Pobierz_IdKombinacji(linkTw.Reference);
+                var idZReferencji = Functions.Pobierz_IdKombinacji(linkTw.Reference);
                 
                 int idParsed = -1;
 
-                if (int.TryParse(xid, out idParsed))
-                    pr = KombinacjeProste.Where(p => p.id == idParsed).FirstOrDefault();
+                if (int.TryParse(idZReferencji, out idParsed))
+                    cb = KombinacjeProste.Where(p => p.id == idParsed).FirstOrDefault();
             }
 
-            return pr;
+            return cb;
         }
 
         public stock_available ZnajdzStan(int idProduct, int idComb = -1)

@@ -374,12 +374,12 @@ namespace PrestaAPI
             LinkerCustomer customer = new LinkerCustomer();
             customer.Active = prestaCustomer.active > 0 ? true : false;
             
-            AddressFactory AdressManager = new AddressFactory(url, user, "");
+            AddressFactory addressManager = new AddressFactory(url, user, "");
 
             Dictionary<string, string> filter = new Dictionary<string, string>();
             filter.Add("id_customer", prestaCustomer.id.Value.ToString());
             // Only the first address found for the customer is used. None at all throws.
-            address prestaAddress = AdressManager.GetByFilter(filter, null, null).FirstOrDefault();
+            address prestaAddress = addressManager.GetByFilter(filter, null, null).FirstOrDefault();
             if (prestaAddress == null)
                 throw new Exception("Brak dodanego adresu klienta o ID=" + 
                     prestaCustomer.id.Value.ToString());
