@@ -18,7 +18,7 @@ namespace ERPgt
             LinkerProductBase product = null;
             try
             {
-                tw = (Towar)TwManager.Wczytaj(idTw);
+                tw = TwManager.Wczytaj(idTw);
                 product = Konwertuj(tw, pobierzZdjecia);
             }
             catch (Exception ex)

@@ -32,7 +32,7 @@ namespace ERPgt
                         // causes a throw, which the catch below turns into a return of -1.
                         if (!Funkcje.CzyPusty(preProduct.Reference))
                         {
-                            tw = TwManager.WczytajTowarWg(preProduct.Reference.ToString(), TowarParamWyszukEnum.gtaTowarWgSymbolu);
+                            tw = TwManager.WczytajTowarWg(preProduct.Reference, TowarParamWyszukEnum.gtaTowarWgSymbolu);
                             result = tw.Identyfikator;
                         }
                         else

@@ -405,7 +405,7 @@ namespace ERPgt
                 {
                     // Goods are found by symbol (Reference), so the symbol must match a record in
                     // Subiekt, otherwise an error is logged through the catch below.
-                    twTemp = TwManager.WczytajTowarWg(linkTw.Reference, InsERT.TowarParamWyszukEnum.gtaTowarWgSymbolu) as InsERT.Towar;
+                    twTemp = TwManager.WczytajTowarWg(linkTw.Reference, InsERT.TowarParamWyszukEnum.gtaTowarWgSymbolu);
 
                     int iii = 0;
                     foreach (InsERT.TwZdjecie zdjecie in twTemp.Zdjecia)
@@ -493,7 +493,7 @@ namespace ERPgt
 
                 twTemp.Zapisz();
 
-                Symbol = (int)twTemp.Identyfikator;
+                Symbol = twTemp.Identyfikator;
                 twTemp.Zamknij();
             }
             catch (Exception ex)
@@ -561,7 +561,7 @@ namespace ERPgt
 
                 twTemp.Zapisz();
 
-                Symbol = (int)twTemp.Identyfikator;
+                Symbol = twTemp.Identyfikator;
                 twTemp.Zamknij();
             }
             catch (Exception ex)
