@@ -290,9 +290,9 @@ namespace ERPgt
 							tw.ProducentId = prod.Identyfikator;
 						}
 					}
-					catch (Exception exDostawca)
+					catch (Exception exProducent)
 					{
-						Worker?.ReportProgress(-1, new WiadomoscLoga("Błąd podczas ustawiania producenta \"" + preTowar.ManufacturerName + "\" dla towaru " + preTowar.Name + " (" + preTowar.Reference + "): " + exDostawca.Message, ERodzajInfo.Blad));
+						Worker?.ReportProgress(-1, new WiadomoscLoga("Błąd podczas ustawiania producenta \"" + preTowar.ManufacturerName + "\" dla towaru " + preTowar.Name + " (" + preTowar.Reference + "): " + exProducent.Message, ERodzajInfo.Blad));
 					}
 					finally
 					{

@@ -406,7 +406,7 @@ namespace ERPgt
                 // This uses the same percentage formula as when adding variants: with 4 products
                 // the steps report 25, 50, 75 and 100.
                 int procent = (int)(decimal.Divide(i + 1, idtowarowModelu.Count) * 100);
-                string nazwaTW = twDoUsuniecia.Symbol;
+                string symbolTw = twDoUsuniecia.Symbol;
 
                 try
                 {
@@ -414,13 +414,13 @@ namespace ERPgt
                     twDoUsuniecia.Zapisz();
                     //raportujemy procent wykonania operacji
                     if (Worker != null)
-                        Worker.ReportProgress(procent, new WiadomoscLoga("Usunięto wariant " + nazwaTW + " z modelu " + nazwaModelu, ERodzajInfo.Ostrzezenie));
+                        Worker.ReportProgress(procent, new WiadomoscLoga("Usunięto wariant " + symbolTw + " z modelu " + nazwaModelu, ERodzajInfo.Ostrzezenie));
                 }
                 catch (Exception ex)
                 {
                     //ewentualne drobne zajście ograniczające dalszą pracę, więc zapamiętujemy wiadomość i przechodzimy do następnej iteracji pętli
                     if (Worker != null)
-                        Worker.ReportProgress(procent, new WiadomoscLoga("Błąd usuwania wariantu " + nazwaTW 
+                        Worker.ReportProgress(procent, new WiadomoscLoga("Błąd usuwania wariantu " + symbolTw 
                             + " z modelu " + nazwaModelu + ": " + ex.Message, ERodzajInfo.Blad));
                     // A failure on one product is logged and the loop moves on. The finally block
                     // still closes that product.
@@ -452,12 +452,12 @@ namespace ERPgt
             //metoda zwiększona o Delegate PostepPracZOpisem aby lepiej informować o zaburzeniach w pracy demona
             
             List<string> result = new List<string>();
-            List<int> idTwmanuf = PobierzIdProducentow();
+            List<int> idProducentow = PobierzIdProducentow();
             Kontrahent kh = null;
             try
             {
                 string producent = "";
-                for (int i = 0; i < idTwmanuf.Count; i++)
+                for (int i = 0; i < idProducentow.Count; i++)
                 {
                     //jeśli anulowano operację z poziomu Backgroundworkera, przerywamy
                     if (Worker != null && Worker.CancellationPending)
@@ -468,11 +468,11 @@ namespace ERPgt
                     }
 
                     // Manufacturer IDs are loaded as contractors, and only their names are kept.
-                    kh = SGTHelper.Klienci.KhManager.Wczytaj(idTwmanuf[i]);
+                    kh = SGTHelper.Klienci.KhManager.Wczytaj(idProducentow[i]);
                     producent = kh.Nazwa;
                     kh.Zamknij();
                     kh = null;
-                    OnPostepPracZOpisem(i + 1, idTwmanuf.Count, "Pobieranie producentów");
+                    OnPostepPracZOpisem(i + 1, idProducentow.Count, "Pobieranie producentów");
 
                     result.Add(producent);
                 }
@@ -541,11 +541,11 @@ namespace ERPgt
             //metoda zwiększona o Delegate PostepPracZOpisem aby lepiej informować o zaburzeniach w pracy demona
             List<string> result = new List<string>();
             
-            List<int> idTwsupliers = PobierzIdDostawcow();
+            List<int> idDostawcow = PobierzIdDostawcow();
             Kontrahent kh = null;
             try
             {
-                for (int i = 0; i < idTwsupliers.Count; i++)
+                for (int i = 0; i < idDostawcow.Count; i++)
         	    {
                     //jeśli anulowano operację z poziomu Backgroundworkera, przerywamy
                     if (Worker != null && Worker.CancellationPending)
@@ -553,13 +553,13 @@ namespace ERPgt
                         break;
                     }
 
-                    kh = SGTHelper.Klienci.KhManager.Wczytaj(idTwsupliers[i]);
+                    kh = SGTHelper.Klienci.KhManager.Wczytaj(idDostawcow[i]);
                     // Supplier names are added without removing duplicates, unlike the list built
                     // from shop products.
                     result.Add(kh.Nazwa);
                     kh.Zamknij();
                     kh = null;
-                    OnPostepPracZOpisem(i + 1, idTwsupliers.Count, "Pobieranie dostawców");
+                    OnPostepPracZOpisem(i + 1, idDostawcow.Count, "Pobieranie dostawców");
         	    }
             }
             catch (Exception ex)

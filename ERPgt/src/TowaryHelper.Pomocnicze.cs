@@ -236,7 +236,7 @@ namespace ERPgt
         /// </summary>
         public bool CzyWlaczonyAutoSymbol()
         {
-            bool w = false;
+            bool wlaczony = false;
 
             try
             {
@@ -246,7 +246,7 @@ namespace ERPgt
                 tmpRs.Open(sSQL, SubConn, ADODB.CursorTypeEnum.adOpenForwardOnly, ADODB.LockTypeEnum.adLockReadOnly, -1);
                 while (!tmpRs.EOF)
                 {
-                    w = (bool)tmpRs.Fields["twp_SymbolAuto"].Value;
+                    wlaczony = (bool)tmpRs.Fields["twp_SymbolAuto"].Value;
                     tmpRs.MoveNext();
                 }
                 tmpRs.Close();
@@ -255,7 +255,7 @@ namespace ERPgt
             {
                 if (Worker != null) Worker.ReportProgress(-1, new WiadomoscLoga("Błąd podczas pobierania parametru automatycznego nadawania symboli dla towarów: " + ex.Message, ERodzajInfo.Blad));
             }
-            return w;
+            return wlaczony;
         }
 
         /// <summary>

@@ -407,7 +407,7 @@ namespace ERPgt
                     // Subiekt, otherwise an error is logged through the catch below.
                     twTemp = TwManager.WczytajTowarWg(linkTw.Reference, InsERT.TowarParamWyszukEnum.gtaTowarWgSymbolu);
 
-                    int iii = 0;
+                    int nrZdjecia = 0;
                     foreach (InsERT.TwZdjecie zdjecie in twTemp.Zdjecia)
                     {
                         // Iteration stops only when the extra-photo list is full and a main photo
@@ -428,8 +428,8 @@ namespace ERPgt
 
                         // The progress total is the full photo count, so an early break leaves the
                         // bar short of the maximum.
-                        OnPostepPracZOpisem((iii + 1), twTemp.Zdjecia.Liczba, "Pobieranie zdjęć asortymentu");
-                        iii++;
+                        OnPostepPracZOpisem((nrZdjecia + 1), twTemp.Zdjecia.Liczba, "Pobieranie zdjęć asortymentu");
+                        nrZdjecia++;
                     }
                 }
             }
@@ -469,7 +469,7 @@ namespace ERPgt
         /// <returns></returns>
         public int Dodaj(LinkerProductBase preTowar)
         {
-            int Symbol = -1; InsERT.Towar twTemp = null;
+            int idTw = -1; InsERT.Towar twTemp = null;
             try
             {
                 // Only the record kind chosen in settings is created; for any other value twTemp
@@ -493,7 +493,7 @@ namespace ERPgt
 
                 twTemp.Zapisz();
 
-                Symbol = twTemp.Identyfikator;
+                idTw = twTemp.Identyfikator;
                 twTemp.Zamknij();
             }
             catch (Exception ex)
@@ -510,12 +510,12 @@ namespace ERPgt
                 throw new Exception("Błąd podczas dodawania do Subiekta kartoteki: " + preTowar.Name + " ( " + preTowar.Reference + "): " + ex.Message);
             }
 
-            return Symbol;
+            return idTw;
         }
 
         public int DodajUsluge(string symbol, string nazwa, decimal cenaEwidencyjna = 0)
         {
-            int Symbol = -1; InsERT.Towar twTemp = null;
+            int idTw = -1; InsERT.Towar twTemp = null;
             try
             {
                 LinkerProductBase preTowar = new LinkerProductBase();
@@ -561,7 +561,7 @@ namespace ERPgt
 
                 twTemp.Zapisz();
 
-                Symbol = twTemp.Identyfikator;
+                idTw = twTemp.Identyfikator;
                 twTemp.Zamknij();
             }
             catch (Exception ex)
@@ -578,7 +578,7 @@ namespace ERPgt
                 throw new Exception("Błąd podczas dodawania kartoteki usługi do Subiekta: " + nazwa + " ( " + symbol + "): " + ex.Message);
             }
 
-            return Symbol;
+            return idTw;
         }
     }
 }
