@@ -150,11 +150,7 @@ namespace ERPgt
 
                         foreach (ProductFeatureForOrder item in linkTw.Combinations[i].ProductData.FeaturesForOrder)
                         {
-                            string attribName = item.Feature;
-                            string attribValue = item.Value;
-
-                            eLinkerSupport.ArtoWlasciwosc wlasc = new eLinkerSupport.ArtoWlasciwosc(attribName, attribValue);
-                            variant.Wlasciwosci.Add(wlasc);
+                            variant.Wlasciwosci.Add(new eLinkerSupport.ArtoWlasciwosc(item.Feature, item.Value));
                         }
 
                         artModel.Warianty.Add(variant);

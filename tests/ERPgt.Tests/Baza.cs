@@ -54,8 +54,7 @@ namespace ERPgt.Tests
 
         public static LinkerProductBase Produkt(string symbol, string nazwa)
         {
-            LinkerProductBase p = new LinkerProductBase { Reference = symbol, Name = nazwa, TaxRate = 23, PriceSell = 100m, PriceBuy = 60m };
-            return p;
+            return new LinkerProductBase { Reference = symbol, Name = nazwa, TaxRate = 23, PriceSell = 100m, PriceBuy = 60m };
         }
 
         public static LinkerCustomer Klient(int shopId, string firma, string nip, string email)
