@@ -418,7 +418,7 @@ namespace ERPgt
         /// </summary>
         private int TerminFormyPlatnosci(int idFormyPlatnosci)
         {
-            int sumDays = 0;
+            int termin = 0;
 
             ADODB.Recordset tmpRs = new ADODB.Recordset();
             string sSQL = "SELECT fp_Termin FROM sl_FormaPlatnosci WHERE fp_Id = " + idFormyPlatnosci;
@@ -427,13 +427,13 @@ namespace ERPgt
 
             while (!tmpRs.EOF)
             {
-                sumDays = (int)tmpRs.Fields["fp_Termin"].Value;
+                termin = (int)tmpRs.Fields["fp_Termin"].Value;
                 tmpRs.MoveNext();
             }
 
             tmpRs.Close();
 
-            return sumDays;
+            return termin;
         }
 
         /// <summary>
@@ -465,15 +465,15 @@ namespace ERPgt
                 if (!Funkcje.CzyPusty(preKontrahent.Address.Country))
                 {
                     // Jeśli odczytana nazwa państwa jest inna niż Polska, to ustawiam odpowiednie pole (Polska jest wartością domyślną i podaniem jej nie ma potrzeby)
-                    string wartoscPlik = preKontrahent.Address.Country.ToLower();
-                    if (wartoscPlik != "polska" && wartoscPlik != "pl" && wartoscPlik != "poland" && wartoscPlik != "pl-pl")
+                    string kraj = preKontrahent.Address.Country.ToLower();
+                    if (kraj != "polska" && kraj != "pl" && kraj != "poland" && kraj != "pl-pl")
                     {
                         // Matches a country by name or EU code, ignoring case. When there is no
                         // match, a warning is logged and the country is left unchanged.
-                        Panstwo p = SGTHelper.Panstwa().Where(ap => ap.Nazwa.ToLower() == wartoscPlik || ap.KodUE.ToLower() == wartoscPlik).FirstOrDefault();
-                        if(p != null)
+                        Panstwo panstwo = SGTHelper.Panstwa().Where(p => p.Nazwa.ToLower() == kraj || p.KodUE.ToLower() == kraj).FirstOrDefault();
+                        if(panstwo != null)
                         {
-                            kh.Panstwo = p.ID;
+                            kh.Panstwo = panstwo.ID;
                         }
                         else if (Worker != null) Worker.ReportProgress(-1, new WiadomoscLoga("Nie znaleziono Państwa o nazwie lub kodzie: " + preKontrahent.Address.Country, ERodzajInfo.Ostrzezenie));
                     }
@@ -593,7 +593,7 @@ namespace ERPgt
         /// </summary>
         public bool CzyWlaczonyAutoSymbol()
         {
-            bool w = false;
+            bool wlaczony = false;
 
             try
             {
@@ -603,7 +603,7 @@ namespace ERPgt
                 tmpRs.Open(sSQL, SubConn, ADODB.CursorTypeEnum.adOpenForwardOnly, ADODB.LockTypeEnum.adLockReadOnly, -1);
                 while (!tmpRs.EOF)
                 {
-                    w = (bool)tmpRs.Fields["khp_SymbolAuto"].Value;
+                    wlaczony = (bool)tmpRs.Fields["khp_SymbolAuto"].Value;
                     tmpRs.MoveNext();
                 }
                 tmpRs.Close();
@@ -612,7 +612,7 @@ namespace ERPgt
             {
                 if(Worker != null) Worker.ReportProgress(-1, new WiadomoscLoga("Błąd podczas pobierania parametru automatycznego nadawania symboli dla kontrahentom: " + ex.Message, ERodzajInfo.Blad));
             }
-            return w;
+            return wlaczony;
 
 
         }

@@ -230,7 +230,7 @@ namespace ERPgt
             {
                 // A country other than Poland is matched case-insensitively by name or EU code.
                 // When nothing matches, a log entry is written and the country stays as it is.
-                Panstwo panstwo = SGTHelper.Panstwa().Where(x => x.Nazwa.ToUpper() == preZamowienie.DeliveryAddress.Country.ToUpper() || x.KodUE.ToUpper() == preZamowienie.DeliveryAddress.Country.ToUpper()).FirstOrDefault();
+                Panstwo panstwo = SGTHelper.Panstwa().Where(p => p.Nazwa.ToUpper() == preZamowienie.DeliveryAddress.Country.ToUpper() || p.KodUE.ToUpper() == preZamowienie.DeliveryAddress.Country.ToUpper()).FirstOrDefault();
                 if (panstwo != null)
                     kh.AdrDostPanstwo = panstwo.ID;
                 else if (Worker != null)
@@ -474,7 +474,7 @@ namespace ERPgt
                 DbRetUni istniejacyDok = ZnajdzWgNrOryg(Zamowienie.NumerOryginalny, 16, Sub.MagazynId);
                 if (istniejacyDok != null)
                 {
-                    Magazyn mag = SGTHelper.Magazyny().Where(x => x.Id == Sub.MagazynId).FirstOrDefault();
+                    Magazyn mag = SGTHelper.Magazyny().Where(m => m.Id == Sub.MagazynId).FirstOrDefault();
 
                     if (Worker != null)
                         Worker.ReportProgress(-1, new WiadomoscLoga("Zamówienie o nr oryginalnym " + Zamowienie.NumerOryginalny + " i na magazynie " + mag.Symbol + " już istnieje w Subiekcie pod numerem: " + istniejacyDok.Numer, ERodzajInfo.Informacja));
