@@ -19,7 +19,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void K2_Dodaj_FirmaIOsobaZAdresemTelefonamiIEmailem()
+        public void Dodaj_FirmaIOsobaZAdresemTelefonamiIEmailem()
         {
             SGTHelperCore core = Baza.NowyRdzen();
             LinkerCustomer firma = Baza.Klient(5, "Firma Sp. z o.o.", "5261040828", "biuro@firma.pl");
@@ -35,7 +35,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void K2_Dodaj_FirmaBezNazwyDajeMinusJedenIBlad()
+        public void Dodaj_FirmaBezNazwyDajeMinusJedenIBlad()
         {
             SGTHelperCore core = Baza.NowyRdzen();
             List<WiadomoscLoga> log = new List<WiadomoscLoga>();
@@ -46,7 +46,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void K1_Znajdz_PoKazdymKluczuIZLinkerCustomer()
+        public void Znajdz_PoKazdymKluczuIZLinkerCustomer()
         {
             SGTHelperCore core = Baza.NowyRdzen();
             KlienciHelper klienci = new KlienciHelper(core);
@@ -66,7 +66,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void K1_Znajdz_KilkaTakichSamychNazwLubEmailiToBlad()
+        public void Znajdz_KilkaTakichSamychNazwLubEmailiToBlad()
         {
             SGTHelperCore core = Baza.NowyRdzen();
             core.Klienci.Dodaj(Baza.Klient(1, "Firma", "1111111111", "wspolny@firma.pl"));
@@ -77,7 +77,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void K1_Znajdz_ZablokowanyNieJestZnajdowany()
+        public void Znajdz_ZablokowanyNieJestZnajdowany()
         {
             SGTHelperCore core = Baza.NowyRdzen(out string plik);
             int id = core.Klienci.Dodaj(Baza.Klient(5, "Firma", "5261040828", "biuro@firma.pl"));
@@ -87,7 +87,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void K3_Aktualizuj_NowyAdresTelefonIEmail()
+        public void Aktualizuj_NowyAdresTelefonIEmail()
         {
             SGTHelperCore core = Baza.NowyRdzen();
             int id = core.Klienci.Dodaj(Baza.Klient(5, "Firma", "5261040828", "biuro@firma.pl"));
@@ -102,7 +102,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void K4_DodajAdresDoKlienta_AdresDostawyZAdresu()
+        public void DodajAdresDoKlienta_AdresDostawyZAdresu()
         {
             SGTHelperCore core = Baza.NowyRdzen();
             int id = core.Klienci.Dodaj(Osoba(6, "anna@nowak.pl"));
@@ -124,7 +124,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void K5_DniKredytuKupieckiego_ZTerminuPlatnosci()
+        public void DniKredytuKupieckiego_ZTerminuPlatnosci()
         {
             SGTHelperCore core = Baza.NowyRdzen();
             int id = core.Klienci.Dodaj(Baza.Klient(5, "Firma", "5261040828", "biuro@firma.pl"));
@@ -138,7 +138,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void K6_CzyWlaczonyAutoSymbol_ZParametrowKontrahentow()
+        public void CzyWlaczonyAutoSymbol_ZParametrowKontrahentow()
         {
             SGTHelperCore core = Baza.NowyRdzen(out string plik);
             bool przed = core.Klienci.CzyWlaczonyAutoSymbol();

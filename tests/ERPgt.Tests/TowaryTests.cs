@@ -34,7 +34,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void T6_Dodaj_TowarWracaZeWszystkimDanymi()
+        public void Dodaj_TowarWracaZeWszystkimDanymi()
         {
             SGTHelperCore core = Baza.NowyRdzen();
             TowaryHelper towary = Baza.Towary(core);
@@ -57,7 +57,7 @@ namespace ERPgt.Tests
         [InlineData(ERodzajTowaru.Towar, 1)]
         [InlineData(ERodzajTowaru.Komplet, 8)]
         [InlineData(ERodzajTowaru.Usluga, 2)]
-        public void T6_Dodaj_RodzajWgUstawien(ERodzajTowaru rodzaj, int rodzajGT)
+        public void Dodaj_RodzajWgUstawien(ERodzajTowaru rodzaj, int rodzajGT)
         {
             SGTHelperCore core = Baza.NowyRdzen();
             core.Ustawienia.RodzajTowaru = rodzaj;
@@ -70,7 +70,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void T6_Dodaj_IstniejacyDostawcaIProducentNieSaDublowani()
+        public void Dodaj_IstniejacyDostawcaIProducentNieSaDublowani()
         {
             SGTHelperCore core = Baza.NowyRdzen();
             TowaryHelper towary = Baza.Towary(core);
@@ -86,7 +86,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void T6_Dodaj_BezStawkiVATPomijaResztePoOstrzezeniu()
+        public void Dodaj_BezStawkiVATPomijaResztePoOstrzezeniu()
         {
             SGTHelperCore core = Baza.NowyRdzen();
             List<WiadomoscLoga> log = new List<WiadomoscLoga>();
@@ -102,7 +102,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void T6_Dodaj_BezSymboluTylkoZAutoSymbolem()
+        public void Dodaj_BezSymboluTylkoZAutoSymbolem()
         {
             TowaryHelper towary = Baza.Towary(Baza.NowyRdzen(out string plik));
 
@@ -115,7 +115,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void T7_DodajUsluge_DoZnalezieniaPoSymbolu()
+        public void DodajUsluge_DoZnalezieniaPoSymbolu()
         {
             SGTHelperCore core = Baza.NowyRdzen();
 
@@ -127,7 +127,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void T5_CzyIstniejeAsor_PoKazdymKluczu()
+        public void CzyIstniejeAsor_PoKazdymKluczu()
         {
             TowaryHelper towary = Baza.Towary(Baza.NowyRdzen());
             int id = towary.Dodaj(PelnyProdukt());
@@ -140,11 +140,11 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void T3_Konwertuj_NieznanyTowarDajeNullIWpisWLogu()
+        public void Konwertuj_NieznanyTowarDajeNullIWpisWLogu()
         {
             List<WiadomoscLoga> log = new List<WiadomoscLoga>();
             TowaryHelper towary = Baza.Towary(Baza.NowyRdzen(), log);
-            int id = towary.Dodaj(Baza.Produkt("T3", "Towar trzy"));
+            int id = towary.Dodaj(Baza.Produkt("TRZY", "Towar trzy"));
 
             Assert.Equal("Towar trzy", towary.Konwertuj(id).Name);
             Assert.Null(towary.Konwertuj(id + 100));
@@ -152,7 +152,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void T4_PobierzZdjecia_WedlugLimitu()
+        public void PobierzZdjecia_WedlugLimitu()
         {
             SGTHelperCore core = Baza.NowyRdzen();
             TowaryHelper towary = Baza.Towary(core);
@@ -182,7 +182,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void T8_DodajAktualizujModel_WariantyZCechamiIOdpieciePoprzednich()
+        public void DodajAktualizujModel_WariantyZCechamiIOdpieciePoprzednich()
         {
             SGTHelperCore core = Baza.NowyRdzen();
             TowaryHelper towary = Baza.Towary(core);
@@ -207,7 +207,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void T1_PobierzLinkerProducts_ModeleIZablokowaneRaz()
+        public void PobierzLinkerProducts_ModeleIZablokowaneRaz()
         {
             SGTHelperCore core = Baza.NowyRdzen();
             TowaryHelper towary = Baza.Towary(core);
@@ -229,7 +229,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void T2_IdDoSklepu_ZablokowaneOsobnoICzyDoSklepu()
+        public void IdDoSklepu_ZablokowaneOsobnoICzyDoSklepu()
         {
             SGTHelperCore core = Baza.NowyRdzen();
             TowaryHelper towary = Baza.Towary(core);
@@ -247,7 +247,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void T9_ListyProducentowDostawcowICech()
+        public void ListyProducentowDostawcowICech()
         {
             SGTHelperCore core = Baza.NowyRdzen();
             TowaryHelper towary = Baza.Towary(core);

@@ -27,7 +27,7 @@ namespace ERPgt.Tests
         }
 
         /// <summary>
-        /// The Z1 sequence as a caller runs it: two rows, a one-off service, shipping, delivery
+        /// The order sequence as a caller runs it: two rows, a one-off service, shipping, delivery
         /// address, reservation, amount, a part paid, save and flag.
         /// </summary>
         private static int Utworz(SGTHelperCore core, LinkerOrder z, List<WiadomoscLoga> log = null, int magazyn = 1)
@@ -54,7 +54,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void Z1_Utworz_ZamowienieZPozycjamiTransportemIPlatnoscia()
+        public void Utworz_ZamowienieZPozycjamiTransportemIPlatnoscia()
         {
             SGTHelperCore core = Baza.NowyRdzen(out string plik);
             List<WiadomoscLoga> log = new List<WiadomoscLoga>();
@@ -75,7 +75,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void Z1_DodajPozycje_DodatkowyWierszDzieliCeneNaPol()
+        public void DodajPozycje_DodatkowyWierszDzieliCeneNaPol()
         {
             SGTHelperCore core = Baza.NowyRdzen(out string plik);
             int idTw = core.Towary.Dodaj(Baza.Produkt("PIWO", "Piwo"));
@@ -95,7 +95,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void Z1_Skasuj_PorzuconeZamowienieNieZostajeWBazie()
+        public void Skasuj_PorzuconeZamowienieNieZostajeWBazie()
         {
             SGTHelperCore core = Baza.NowyRdzen();
             ZamowieniaHelper zam = Helper(core, new List<WiadomoscLoga>());
@@ -110,7 +110,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void Z1_NieznanyMagazynLubFormaPlatnosciToBlad()
+        public void NieznanyMagazynLubFormaPlatnosciToBlad()
         {
             SGTHelperCore core = Baza.NowyRdzen();
             ZamowieniaHelper zam = Helper(core, new List<WiadomoscLoga>());
@@ -125,7 +125,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void Z2_ZnajdzWgNrOryg_NumerZamowienia()
+        public void ZnajdzWgNrOryg_NumerZamowienia()
         {
             SGTHelperCore core = Baza.NowyRdzen();
             int id = Utworz(core, Zamowienie("ABC'123", DateTime.Now));
@@ -138,7 +138,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void Z3_PobierzZKz30Dni_TylkoOstatnie()
+        public void PobierzZKz30Dni_TylkoOstatnie()
         {
             SGTHelperCore core = Baza.NowyRdzen();
             int id = Utworz(core, Zamowienie("NOWE", DateTime.Now));
@@ -150,7 +150,7 @@ namespace ERPgt.Tests
         }
 
         [Fact]
-        public void Z4_PobierzStatusFlaga_FlagaUstawionaWZ1()
+        public void PobierzStatusFlaga_FlagaUstawionaPrzyTworzeniu()
         {
             SGTHelperCore core = Baza.NowyRdzen();
             int id = Utworz(core, Zamowienie("F1", DateTime.Now));
