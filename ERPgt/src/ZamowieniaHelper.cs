@@ -536,7 +536,7 @@ namespace ERPgt
                         string nazwa = preDokument.Carrier;
 
                         // Automatic recalculation is off while the row is added and turned back on
-                        // at the end. An exception before line 552 leaves it off.
+                        // at the end. An exception before it is turned back on leaves it off.
                         Zamowienie.AutoPrzeliczanie = false;
                         Towar uslTowar = null;
                         // The lookup tries shorter forms in turn: description (255 characters),
