@@ -29,7 +29,7 @@ namespace ERPnexo.Tests
         }
 
         [Fact]
-        public void K1_Wyszukiwanie_PoNipie_Emailu_Symbolu_Nazwie()
+        public void Wyszukiwanie_PoNipie_Emailu_Symbolu_Nazwie()
         {
             int firma = Klienci.Dodaj(Klient(15, "biuro@firma.pl", "Firma Sp. z o.o.", nip: "123-456-32-18"));
             int osoba = Klienci.Dodaj(Klient(16, "jan@poczta.pl", "Jan Kowalski"));
@@ -48,7 +48,7 @@ namespace ERPnexo.Tests
         }
 
         [Fact]
-        public void K2_Dodaj_FirmaIOsobaZAdresemTelefonemIEmailem()
+        public void Dodaj_FirmaIOsobaZAdresemTelefonemIEmailem()
         {
             LinkerCustomer osoba = Klient(16, "jan@poczta.pl", "Jan Kowalski");
             LinkerCustomer firma = Klient(15, "biuro@firma.pl", "Firma Sp. z o.o.", nip: "123-456-32-18");
@@ -68,7 +68,7 @@ namespace ERPnexo.Tests
         }
 
         [Fact]
-        public void K2_SymbolZajety_KlientUE_NowyKraj()
+        public void SymbolZajety_KlientUE_NowyKraj()
         {
             int pierwszy = Klienci.Dodaj(Klient(15, "a@a.pl", "A"));
             Podmiot drugi = Zapisany(Klienci.Dodaj(Klient(15, "b@b.pl", "B", "Niemcy", "DE811")));
@@ -83,7 +83,7 @@ namespace ERPnexo.Tests
         }
 
         [Fact]
-        public void K3_Aktualizuj_NadpisujeAdresIDodajeBrakujaceKontakty()
+        public void Aktualizuj_NadpisujeAdresIDodajeBrakujaceKontakty()
         {
             int id = Klienci.Dodaj(Klient(15, "jan@poczta.pl", "Jan Kowalski"));
             LinkerCustomer zmiana = Klient(15, "nowy@poczta.pl", "Jan Nowak");
@@ -102,7 +102,7 @@ namespace ERPnexo.Tests
         }
 
         [Fact]
-        public void K4_DodajPodmiot_PoNazwie_PustaNazwaOdrzucona()
+        public void DodajPodmiot_PoNazwie_PustaNazwaOdrzucona()
         {
             Podmiot producent = Klienci.DodajPodmiot("Zakłady Porcelany " + new string('X', 70));
 

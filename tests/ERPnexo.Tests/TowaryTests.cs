@@ -56,7 +56,7 @@ namespace ERPnexo.Tests
         }
 
         [Fact]
-        public void J1_ProduktyDoSklepu_PojedynczyIModelZKombinacjami()
+        public void ProduktyDoSklepu_PojedynczyIModelZKombinacjami()
         {
             int id = Towary.Dodaj(PelnyProdukt());
             int idModelu = DodajModel(out int idM, out int idL);
@@ -81,7 +81,7 @@ namespace ERPnexo.Tests
         }
 
         [Fact]
-        public void J1_ProduktyStare_PierwszyZCechamiToKombinacja_ZdjeciaBezModelu()
+        public void ProduktyStare_PierwszyZCechamiToKombinacja_ZdjeciaBezModelu()
         {
             LinkerProductBase m = Produkt("KOSZ-M", "Koszulka");
             m.Images.Add(new byte[] { 7 });
@@ -100,7 +100,7 @@ namespace ERPnexo.Tests
         }
 
         [Fact]
-        public void J2_Dodaj_ZapisujeWszystkoCoWyslano()
+        public void Dodaj_ZapisujeWszystkoCoWyslano()
         {
             int id = Towary.Dodaj(PelnyProdukt());
 
@@ -113,7 +113,7 @@ namespace ERPnexo.Tests
         }
 
         [Fact]
-        public void J2_SymbolZajetyDostajeNumer_NowaStawkaIJednostkaPowstaja()
+        public void SymbolZajetyDostajeNumer_NowaStawkaIJednostkaPowstaja()
         {
             int pierwszy = Towary.Dodaj(Produkt("KUB-1", "Kubek"));
             LinkerProductBase drugi = Produkt("KUB-1", "Kubek drugi");
@@ -127,7 +127,7 @@ namespace ERPnexo.Tests
         }
 
         [Fact]
-        public void J3_Aktualizuj_ZmieniaDaneCenyIDate()
+        public void Aktualizuj_ZmieniaDaneCenyIDate()
         {
             int id = Towary.Dodaj(PelnyProdukt());
             LinkerProductBase zmiana = PelnyProdukt();
@@ -148,7 +148,7 @@ namespace ERPnexo.Tests
         }
 
         [Fact]
-        public void J4_DodajUsluge_ZSymbolemPodanymZajetymIPustym()
+        public void DodajUsluge_ZSymbolemPodanymZajetymIPustym()
         {
             int id = Towary.DodajUsluge("TRANSPORT", "Dostawa kurierem", 15m);
             int drugi = Towary.DodajUsluge("TRANSPORT", "Dostawa paczkomat");
@@ -163,7 +163,7 @@ namespace ERPnexo.Tests
         }
 
         [Fact]
-        public void J5_Wyszukiwanie_PoSymbolu_Nazwie_Kodzie_IModelu()
+        public void Wyszukiwanie_PoSymbolu_Nazwie_Kodzie_IModelu()
         {
             int id = Towary.Dodaj(PelnyProdukt());
             int idModelu = DodajModel(out int idM, out int idL);
@@ -180,7 +180,7 @@ namespace ERPnexo.Tests
         }
 
         [Fact]
-        public void J6_Stan_WJednymMagazynieISumaryczny()
+        public void Stan_WJednymMagazynieISumaryczny()
         {
             int id = Towary.Dodaj(Produkt("KUB-1", "Kubek"));
             Uchwyt.UstawStan(id, "MAG", 10);
@@ -194,7 +194,7 @@ namespace ERPnexo.Tests
         }
 
         [Fact]
-        public void J6_Rezerwacje_OdejmowaneINieSchodzaPonizejZera()
+        public void Rezerwacje_OdejmowaneINieSchodzaPonizejZera()
         {
             int id = Towary.Dodaj(Produkt("KUB-1", "Kubek"));
             Uchwyt.UstawStan(id, "MAG", 10, 3, 2);
@@ -207,7 +207,7 @@ namespace ERPnexo.Tests
         }
 
         [Fact]
-        public void J7_DatyModyfikacji_ZTowaruModeluISql()
+        public void DatyModyfikacji_ZTowaruModeluISql()
         {
             int id = Towary.Dodaj(Produkt("KUB-1", "Kubek"));
             int drugi = Towary.Dodaj(Produkt("KUB-2", "Kubek 2"));
@@ -229,7 +229,7 @@ namespace ERPnexo.Tests
         }
 
         [Fact]
-        public void J7_PustaListaIdDlaSql_ZwracaTerazniejszosc()
+        public void PustaListaIdDlaSql_ZwracaTerazniejszosc()
         {
             DateTime przed = DateTime.Now;
 
@@ -237,7 +237,7 @@ namespace ERPnexo.Tests
         }
 
         [Fact]
-        public void J8_Modele_PropozycjaZCechIZapisModelu()
+        public void Modele_PropozycjaZCechIZapisModelu()
         {
             int baza = Towary.Dodaj(Produkt("KOSZ", "Koszulka"));
             int m = Towary.Dodaj(Produkt("KOSZ-M", "Koszulka"));
@@ -262,7 +262,7 @@ namespace ERPnexo.Tests
         }
 
         [Fact]
-        public void J8_ModelPonownie_AktualizujeBezDublowaniaWlasciwosci()
+        public void ModelPonownie_AktualizujeBezDublowaniaWlasciwosci()
         {
             int idM = Towary.Dodaj(Produkt("KOSZ", "Koszulka M"));
             int idL = Towary.Dodaj(Produkt("KOSZ-L", "Koszulka L"));
@@ -277,7 +277,7 @@ namespace ERPnexo.Tests
         }
 
         [Fact]
-        public void J9_Slowniki_Cechy_Grupy_PolaWlasne_Ceny()
+        public void Slowniki_Cechy_Grupy_PolaWlasne_Ceny()
         {
             int id = Towary.Dodaj(Produkt("KUB-1", "Kubek"));
             int drugi = Towary.Dodaj(Produkt("KUB-2", "Kubek 2"));
@@ -295,7 +295,7 @@ namespace ERPnexo.Tests
         }
 
         [Fact]
-        public void J10_WybieranieTowarowPoCesze_Grupie_PoluWlasnym()
+        public void WybieranieTowarowPoCesze_Grupie_PoluWlasnym()
         {
             int a = Towary.Dodaj(Produkt("A", "A"));
             int b = Towary.Dodaj(Produkt("B", "B"));
@@ -315,7 +315,7 @@ namespace ERPnexo.Tests
         }
 
         [Fact]
-        public void J11_UstawienieCechyGrupyIPolaWlasnego()
+        public void UstawienieCechyGrupyIPolaWlasnego()
         {
             int id = Towary.Dodaj(Produkt("KUB-1", "Kubek"));
 
@@ -332,7 +332,7 @@ namespace ERPnexo.Tests
         }
 
         [Fact]
-        public void J12_NazwyZListyProduktow()
+        public void NazwyZListyProduktow()
         {
             LinkerProduct pierwszy = new LinkerProduct(new LinkerProductBase { ManufacturerName = "Acme", SupplierName = "Hurt", Unity = "szt." });
             pierwszy.ProductData.FeaturesForDescription.Add(new ProductFeatureForDescription("Kolor", "Biały"));
