@@ -18,54 +18,54 @@ namespace ERPnexo
         /// </summary>
         private void Pobierz_ZdjeciaModelu(LinkerProduct linkTw)
         {
-            IModele model = Sfera.PodajObiektTypu<IModele>();
+            IModele modele = Sfera.PodajObiektTypu<IModele>();
             // Active models are matched on the full signature ignoring case. Inactive ones are
             // tried only when none matches, and are compared exactly.
-            var f = model.Dane.Wszystkie().Where(a => a.Sygnatura.PelnaSygnatura.ToLower() == linkTw.ProductData.Reference.ToLower()).FirstOrDefault();
-            if (f == null)
+            var daneModelu = modele.Dane.Wszystkie().Where(a => a.Sygnatura.PelnaSygnatura.ToLower() == linkTw.ProductData.Reference.ToLower()).FirstOrDefault();
+            if (daneModelu == null)
             {
-                f = model.Dane.Nieaktywne().Where(a => a.Sygnatura.PelnaSygnatura == linkTw.ProductData.Reference).FirstOrDefault();
+                daneModelu = modele.Dane.Nieaktywne().Where(a => a.Sygnatura.PelnaSygnatura == linkTw.ProductData.Reference).FirstOrDefault();
             }
-            if (f == null)
+            if (daneModelu == null)
             {
                 // As a last resort the model is taken from the goods record whose Id equals the
                 // product's ErpID.
-                var a_ = Sfera.PodajObiektTypu<IAsortymenty>();
-                var asortyment = a_.Dane.Wszystkie().Where(a => a.Id == linkTw.ProductData.ErpID).FirstOrDefault();
+                var asortymenty = Sfera.PodajObiektTypu<IAsortymenty>();
+                var asortyment = asortymenty.Dane.Wszystkie().Where(a => a.Id == linkTw.ProductData.ErpID).FirstOrDefault();
                 if (asortyment != null)
                 {
-                    f = asortyment.Model;
+                    daneModelu = asortyment.Model;
                 }
             }
             // With no model found there are no model photos; the combinations' own are still read.
-            using (IModel mim = f != null ? model.Znajdz(f) : null)
+            using (IModel model = daneModelu != null ? modele.Znajdz(daneModelu) : null)
             {
                 // A limit of zero or less skips all photo loading, including the combinations'
                 // photos.
                 if (NexoUstawienia.Towary_ZDJECIA_MAX > 0)
                 {
-                    for (int i = 0; mim != null && i < mim.Dane.MediaDokumenty.Count; i++)
+                    for (int i = 0; model != null && i < model.Dane.MediaDokumenty.Count; i++)
                     {
                         // Because && binds tighter than ||, this stops on cancellation, or when
                         // the image list is full and a default image is already set. Until a main
                         // photo is found, the loop keeps scanning past a full list.
                         if ((Worker!=null && Worker.CancellationPending) || (linkTw.ProductData.Images.Count >= NexoUstawienia.Towary_ZDJECIA_MAX) && linkTw.ProductData.DefaultImage != null)
                             break;
-                        MediaDokumentElement_Model e = mim.Dane.MediaDokumenty.ElementAt(i);
-                        if (e.MediaDokument != null && e.MediaDokument.DokumentZawartosc != null && e.MediaDokument.DokumentZawartosc.Dane != null)
+                        MediaDokumentElement_Model md = model.Dane.MediaDokumenty.ElementAt(i);
+                        if (md.MediaDokument != null && md.MediaDokument.DokumentZawartosc != null && md.MediaDokument.DokumentZawartosc.Dane != null)
                         {
                             // The main photo becomes DefaultImage and does not count towards
                             // Towary_ZDJECIA_MAX. Only other photos fill Images.
-                            if (mim.Dane.MediaDokumenty.ElementAt(i).ZdjecieGlowne)
+                            if (model.Dane.MediaDokumenty.ElementAt(i).ZdjecieGlowne)
                             {
-                                linkTw.ProductData.DefaultImage = e.MediaDokument.DokumentZawartosc.Dane;
+                                linkTw.ProductData.DefaultImage = md.MediaDokument.DokumentZawartosc.Dane;
                             }
                             else if (linkTw.ProductData.Images.Count < NexoUstawienia.Towary_ZDJECIA_MAX)
                             {
-                                linkTw.ProductData.Images.Add(e.MediaDokument.DokumentZawartosc.Dane);
+                                linkTw.ProductData.Images.Add(md.MediaDokument.DokumentZawartosc.Dane);
                             }
                         }
-                        OnPostepPracZOpisem(i + 1, mim.Dane.MediaDokumenty.Count, "Pobieranie zdjęć modelu");
+                        OnPostepPracZOpisem(i + 1, model.Dane.MediaDokumenty.Count, "Pobieranie zdjęć modelu");
                     }
                     // Each combination loads its own goods photos after the model's.
                     // UporzadkujZdjecia runs once all are collected.
@@ -84,17 +84,17 @@ namespace ERPnexo
 
             // Sorting by name puts same-named items next to each other. The grouping below only
             // compares each item with the previous one.
-            List<Asortyment> asortmenty = Sfera.PodajObiektTypu<IAsortymenty>().Dane.Wszystkie().Where(a => a.SklepInternetowy == true).OrderBy(a => a.Nazwa).ToList();
-            int max = asortmenty.Count();
+            List<Asortyment> asortymenty = Sfera.PodajObiektTypu<IAsortymenty>().Dane.Wszystkie().Where(a => a.SklepInternetowy == true).OrderBy(a => a.Nazwa).ToList();
+            int max = asortymenty.Count();
             if (max > 0)
             {
                 List<LinkerProduct> products = new List<LinkerProduct>();
                 LinkerProductBase tw = null;
-                tw = Konwertuj(asortmenty[0].Id
+                tw = Konwertuj(asortymenty[0].Id
                 , true
                 );
                 LinkerProduct productBase = new LinkerProduct(tw);
-                productBase.ProductData.ErpDateEdited = NajstarszaDataModyfikacji(asortmenty[0].Id);
+                productBase.ProductData.ErpDateEdited = NajstarszaDataModyfikacji(asortymenty[0].Id);
                 products.Add(productBase);
                 if (productBase.ProductData.FeaturesForOrder.Count > 0)
                 {
@@ -107,13 +107,13 @@ namespace ERPnexo
                 // same name as the previous one join it as combinations.
                 for (int i = 1; i < max; i++)
                 {
-                    tw = Konwertuj(asortmenty[i].Id
+                    tw = Konwertuj(asortymenty[i].Id
                 , true
                 );
-                    if (asortmenty[i].Nazwa == asortmenty[i - 1].Nazwa)
+                    if (asortymenty[i].Nazwa == asortymenty[i - 1].Nazwa)
                     {
                         LinkerProductCombination combination = new LinkerProductCombination(tw);
-                        combination.ProductData.ErpDateEdited = NajstarszaDataModyfikacji(asortmenty[i].Id);
+                        combination.ProductData.ErpDateEdited = NajstarszaDataModyfikacji(asortymenty[i].Id);
                         // A same-named item without order features is not added as a combination.
                         if (combination.ProductData.FeaturesForOrder.Count > 0)
                         {
@@ -124,7 +124,7 @@ namespace ERPnexo
                     else
                     {
                         productBase = new LinkerProduct(tw);
-                        productBase.ProductData.ErpDateEdited = NajstarszaDataModyfikacji(asortmenty[i].Id);
+                        productBase.ProductData.ErpDateEdited = NajstarszaDataModyfikacji(asortymenty[i].Id);
                         products.Add(productBase);
                         // A new product that has order features also lists itself as its first
                         // combination.
