@@ -86,10 +86,10 @@ namespace ERPnexo
 
             // Inactive shop items are appended after the active ones. Each group is sorted by name
             // on its own, not merged.
-            List<InsERT.Moria.ModelDanych.Asortyment> nieaktywneSAkurat = asortymenty.Dane.Nieaktywne().Where(a => a.SklepInternetowy == true).OrderBy(a => a.Nazwa).ToList();
-            if (nieaktywneSAkurat != null && nieaktywneSAkurat.Count > 0)
+            List<InsERT.Moria.ModelDanych.Asortyment> nieaktywneDoSklepu = asortymenty.Dane.Nieaktywne().Where(a => a.SklepInternetowy == true).OrderBy(a => a.Nazwa).ToList();
+            if (nieaktywneDoSklepu != null && nieaktywneDoSklepu.Count > 0)
             {
-                asortymentiList.AddRange(nieaktywneSAkurat);
+                asortymentiList.AddRange(nieaktywneDoSklepu);
             }
 
             for (int i = 0; i < asortymentiList.Count; i++)
@@ -204,8 +204,8 @@ namespace ERPnexo
 
                     // The model counts as edited when its most recently changed variant was. The
                     // later of that time and the base variant's own date is kept.
-                    DateTime namNowszaData = modelI.Dane.Asortymenty.OrderByDescending(a => a.Naglowek.Zmieniono).First().Naglowek.Zmieniono.LocalDateTime;
-                    linkTwBaseModel.ErpDateEdited = namNowszaData > linkTwBaseModel.ErpDateEdited ? namNowszaData : linkTwBaseModel.ErpDateEdited;
+                    DateTime najnowszaData = modelI.Dane.Asortymenty.OrderByDescending(a => a.Naglowek.Zmieniono).First().Naglowek.Zmieniono.LocalDateTime;
+                    linkTwBaseModel.ErpDateEdited = najnowszaData > linkTwBaseModel.ErpDateEdited ? najnowszaData : linkTwBaseModel.ErpDateEdited;
 
                     // Pictures copied from the base variant are dropped here. The model's pictures
                     // are gathered later by Pobierz_Zdjecia.
@@ -244,25 +244,25 @@ namespace ERPnexo
                                 {
                                     if (Worker != null && Worker.CancellationPending) break;
 
-                                    string chacecteristicName = listaWlasciwosci[j].Wlasciwosc.Nazwa;
+                                    string characteristicName = listaWlasciwosci[j].Wlasciwosc.Nazwa;
                                     // Only the first feature of a property is used. A property
                                     // with no features gives an empty value and is skipped below.
-                                    string chacecteristicValue = listaWlasciwosci[j].CechyAsortymentu.Count > 0 ? listaWlasciwosci[j].CechyAsortymentu.First().Nazwa : "";
+                                    string characteristicValue = listaWlasciwosci[j].CechyAsortymentu.Count > 0 ? listaWlasciwosci[j].CechyAsortymentu.First().Nazwa : "";
 
                                     // The duplicate check ignores case. Lunghezza and lunghezza
                                     // with equal values count as the same order feature.
-                                    if (combination.ProductData.FeaturesForOrder.Where(f => f.Feature.ToLower() == chacecteristicName.ToLower() && f.Value.ToLower() == chacecteristicValue.ToLower()).FirstOrDefault() == null)
+                                    if (combination.ProductData.FeaturesForOrder.Where(f => f.Feature.ToLower() == characteristicName.ToLower() && f.Value.ToLower() == characteristicValue.ToLower()).FirstOrDefault() == null)
                                     {
-                                        if (chacecteristicName != null && chacecteristicName != "" && chacecteristicValue != null && chacecteristicValue != "")
+                                        if (characteristicName != null && characteristicName != "" && characteristicValue != null && characteristicValue != "")
                                         {
                                             // Both sides are trimmed before adding, so stored
                                             // features carry no outer whitespace.
-                                            chacecteristicName = chacecteristicName.Trim();
-                                            chacecteristicName = chacecteristicName.StartsWith(" ") ? chacecteristicName.Substring(1) : chacecteristicName;
+                                            characteristicName = characteristicName.Trim();
+                                            characteristicName = characteristicName.StartsWith(" ") ? characteristicName.Substring(1) : characteristicName;
 
-                                            chacecteristicValue = chacecteristicValue.Trim();
-                                            chacecteristicValue = chacecteristicValue.StartsWith(" ") ? chacecteristicValue.Substring(1) : chacecteristicValue;
-                                            combination.ProductData.FeaturesForOrder.Add(new ProductFeatureForOrder(chacecteristicName, chacecteristicValue, 1, 1));
+                                            characteristicValue = characteristicValue.Trim();
+                                            characteristicValue = characteristicValue.StartsWith(" ") ? characteristicValue.Substring(1) : characteristicValue;
+                                            combination.ProductData.FeaturesForOrder.Add(new ProductFeatureForOrder(characteristicName, characteristicValue, 1, 1));
                                         }
                                     }
                                 }
