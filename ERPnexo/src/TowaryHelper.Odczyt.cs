@@ -28,18 +28,18 @@ namespace ERPnexo
                 }
                 if (asor != null)
                 {
-                    var t = asortymenty.Znajdz(asor);
-                    t.Dane.Naglowek.Zmieniono = dataModyfikacji;
-                    if (t.Zapisz() == false)
+                    var asortyment = asortymenty.Znajdz(asor);
+                    asortyment.Dane.Naglowek.Zmieniono = dataModyfikacji;
+                    if (asortyment.Zapisz() == false)
                     {
-                        t.WypiszBledy();
+                        asortyment.WypiszBledy();
                         erroryOperacji += Rozszerzenia.getBledy() + "\n";
                         // The object is disposed on both the failure and success paths. An
                         // exception thrown after Znajdz skips the disposal.
-                        t.Dispose();
+                        asortyment.Dispose();
                         return false;
                     }
-                    t.Dispose();
+                    asortyment.Dispose();
                     return true;
                 }
                 else return false;
@@ -118,23 +118,23 @@ namespace ERPnexo
                 }
                 // The comparison-site producer and producer-code attributes are read after the
                 // manufacturer record, so when present they overwrite its name and symbol.
-                AtrybutPorownywarekInternetowych atP = asor.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == TypAtrybutuPorownywarekInternetowych.Producent).FirstOrDefault();
-                if (atP != null)
+                AtrybutPorownywarekInternetowych atrybutProducent = asor.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == TypAtrybutuPorownywarekInternetowych.Producent).FirstOrDefault();
+                if (atrybutProducent != null)
                 {
-                    linkTw.ManufacturerName = atP.Wartosc;
+                    linkTw.ManufacturerName = atrybutProducent.Wartosc;
                 }
-                AtrybutPorownywarekInternetowych amP = asor.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == TypAtrybutuPorownywarekInternetowych.KodProducenta).FirstOrDefault();
-                if (amP != null)
+                AtrybutPorownywarekInternetowych atrybutKodProducenta = asor.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == TypAtrybutuPorownywarekInternetowych.KodProducenta).FirstOrDefault();
+                if (atrybutKodProducenta != null)
                 {
-                    linkTw.ManufacturerReference = amP.Wartosc;
+                    linkTw.ManufacturerReference = atrybutKodProducenta.Wartosc;
                 }
-                AtrybutPorownywarekInternetowych aEAN = asor.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == TypAtrybutuPorownywarekInternetowych.EAN).FirstOrDefault();
-                if (aEAN != null)
+                AtrybutPorownywarekInternetowych atrybutEAN = asor.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == TypAtrybutuPorownywarekInternetowych.EAN).FirstOrDefault();
+                if (atrybutEAN != null)
                 {
                     // An EAN comparison-site attribute replaces the primary barcode rather than
                     // adding to it, so at most one barcode is sent in that case.
                     linkTw.BarCodes.Clear();
-                    linkTw.BarCodes.Add(aEAN.Wartosc);
+                    linkTw.BarCodes.Add(atrybutEAN.Wartosc);
                 }
                 if (asor.PelnaCharakterystyka != null)
                 {
@@ -193,12 +193,12 @@ namespace ERPnexo
                     foreach (var c in asor.Cechy)
                     {
                         string cecha = c.Nazwa;
-                        string nazwapo = Funkcje.PobierzNazwePrzedSeparatorem(cecha, NexoUstawienia.Towary_SeparatorCech);
-                        string wartoscpo = Funkcje.PobierzNazwePoSeparatorze(cecha, NexoUstawienia.Towary_SeparatorCech);
-                        if (nazwapo != "" || wartoscpo != "") { linkTw.FeaturesForDescription.Add(new ProductFeatureForDescription(nazwapo, wartoscpo, -1, -1)); }
-                        string NazwaA = Funkcje.PobierzNazwePrzedSeparatorem(cecha, NexoUstawienia.Towary_SeparatorAtrybutow);
-                        string WartoscA = Funkcje.PobierzNazwePoSeparatorze(cecha, NexoUstawienia.Towary_SeparatorAtrybutow);
-                        if (NazwaA != "" || WartoscA != "") { linkTw.FeaturesForOrder.Add(new ProductFeatureForOrder(NazwaA, WartoscA, -1, -1)); }
+                        string nazwaCechy = Funkcje.PobierzNazwePrzedSeparatorem(cecha, NexoUstawienia.Towary_SeparatorCech);
+                        string wartoscCechy = Funkcje.PobierzNazwePoSeparatorze(cecha, NexoUstawienia.Towary_SeparatorCech);
+                        if (nazwaCechy != "" || wartoscCechy != "") { linkTw.FeaturesForDescription.Add(new ProductFeatureForDescription(nazwaCechy, wartoscCechy, -1, -1)); }
+                        string nazwaAtrybutu = Funkcje.PobierzNazwePrzedSeparatorem(cecha, NexoUstawienia.Towary_SeparatorAtrybutow);
+                        string wartoscAtrybutu = Funkcje.PobierzNazwePoSeparatorze(cecha, NexoUstawienia.Towary_SeparatorAtrybutow);
+                        if (nazwaAtrybutu != "" || wartoscAtrybutu != "") { linkTw.FeaturesForOrder.Add(new ProductFeatureForOrder(nazwaAtrybutu, wartoscAtrybutu, -1, -1)); }
                     }
                 }
                 catch (Exception ex)

@@ -199,24 +199,24 @@ namespace ERPnexo
                 // Comparison-site attributes are keyed by Typ: 0 manufacturer name, 1 manufacturer
                 // code, 2 first barcode. An existing entry of that type is reused and its value
                 // overwritten.
-                AtrybutPorownywarekInternetowych atr1 = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == 0).FirstOrDefault();
-                if (atr1 == null) { atr1 = new AtrybutPorownywarekInternetowych { Typ = 0 }; }
-                atr1.Wartosc = preTowar.ManufacturerName;
-                asor.Dane.AtrybutyPorownywarekInternetowych.Add(atr1);
+                AtrybutPorownywarekInternetowych atrybutProducent = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == TypAtrybutuPorownywarekInternetowych.Producent).FirstOrDefault();
+                if (atrybutProducent == null) { atrybutProducent = new AtrybutPorownywarekInternetowych { Typ = TypAtrybutuPorownywarekInternetowych.Producent }; }
+                atrybutProducent.Wartosc = preTowar.ManufacturerName;
+                asor.Dane.AtrybutyPorownywarekInternetowych.Add(atrybutProducent);
             }
             if (preTowar.ManufacturerReference != null && preTowar.ManufacturerReference != "")
             {
-                AtrybutPorownywarekInternetowych atr2 = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == 1).FirstOrDefault();
-                if (atr2 == null) { atr2 = new AtrybutPorownywarekInternetowych { Typ = 1 }; }
-                atr2.Wartosc = preTowar.ManufacturerReference;
-                asor.Dane.AtrybutyPorownywarekInternetowych.Add(atr2);
+                AtrybutPorownywarekInternetowych atrybutKodProducenta = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == TypAtrybutuPorownywarekInternetowych.KodProducenta).FirstOrDefault();
+                if (atrybutKodProducenta == null) { atrybutKodProducenta = new AtrybutPorownywarekInternetowych { Typ = TypAtrybutuPorownywarekInternetowych.KodProducenta }; }
+                atrybutKodProducenta.Wartosc = preTowar.ManufacturerReference;
+                asor.Dane.AtrybutyPorownywarekInternetowych.Add(atrybutKodProducenta);
             }
             if (preTowar.BarCodes != null && preTowar.BarCodes.Count > 0 && preTowar.BarCodes[0] != "")
             {
-                AtrybutPorownywarekInternetowych atr3 = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == 2).FirstOrDefault();
-                if (atr3 == null) { atr3 = new AtrybutPorownywarekInternetowych { Typ = 2 }; }
-                atr3.Wartosc = preTowar.BarCodes[0];
-                asor.Dane.AtrybutyPorownywarekInternetowych.Add(atr3);
+                AtrybutPorownywarekInternetowych atrybutEAN = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == TypAtrybutuPorownywarekInternetowych.EAN).FirstOrDefault();
+                if (atrybutEAN == null) { atrybutEAN = new AtrybutPorownywarekInternetowych { Typ = TypAtrybutuPorownywarekInternetowych.EAN }; }
+                atrybutEAN.Wartosc = preTowar.BarCodes[0];
+                asor.Dane.AtrybutyPorownywarekInternetowych.Add(atrybutEAN);
             }
             if (preTowar.DescriptionShort != "") { asor.Dane.Opis = preTowar.DescriptionShort.Length > 4000 ? preTowar.DescriptionShort.Substring(0, 4000) : preTowar.DescriptionShort; }
             if (preTowar.DescriptionHTML != "") { asor.Dane.PelnaCharakterystyka = preTowar.DescriptionHTML; }
