@@ -22,7 +22,7 @@ namespace ERPnexo
         /// </summary>
         public int DodajGrupeDoTowaru(int idTw, string nazwaGrupy)
         {
-            int zwrotIntGrupy = -1;
+            int idGrupy = -1;
             IAsortymenty asorFct = Sfera.PodajObiektTypu<IAsortymenty>();
             Asortyment towarSzukany = asorFct.Dane.Wszystkie().Where(a => a.Id == idTw).FirstOrDefault();
             if (towarSzukany != null)
@@ -34,7 +34,7 @@ namespace ERPnexo
                     if (grupaIstniejaca != null)
                     {
                         edytowany.Dane.Grupa = grupaIstniejaca.Dane;
-                        zwrotIntGrupy = grupaIstniejaca.Dane.Id;
+                        idGrupy = grupaIstniejaca.Dane.Id;
                     }
                     else
                     {
@@ -51,7 +51,7 @@ namespace ERPnexo
                             else
                             {
                                 edytowany.Dane.Grupa = nGrupa.Dane;
-                                zwrotIntGrupy = nGrupa.Dane.Id;
+                                idGrupy = nGrupa.Dane.Id;
                             }
                         }
                     }
@@ -63,10 +63,10 @@ namespace ERPnexo
                     edytowany.WypiszBledy();
                     erroryOperacji += Rozszerzenia.getBledy() + "\n";
                     edytowany.Dispose();
-                    return zwrotIntGrupy;
+                    return idGrupy;
                 }
                 edytowany.Dispose();
-                return zwrotIntGrupy;
+                return idGrupy;
             }
             else
             {
@@ -257,25 +257,25 @@ namespace ERPnexo
                 if (preTowar.BarCodes.Count > 0 && preTowar.BarCodes[0] != "")
                 {
                     string kodKreskowy = preTowar.BarCodes[0].Length > 64 ? preTowar.BarCodes[0].Substring(0, 64) : preTowar.BarCodes[0];
-                    JednostkaMiaryAsortymentu pdjm = asor.JednostkiMiary.PobierzPodstawowaJednostkaMiary();
+                    JednostkaMiaryAsortymentu podstawowaJm = asor.JednostkiMiary.PobierzPodstawowaJednostkaMiary();
                     // With no primary barcode, a case-insensitive match among the unit's existing
                     // codes is promoted before a new one is added, avoiding a duplicate code.
-                    if (pdjm.PodstawowyKodKreskowy == null)
+                    if (podstawowaJm.PodstawowyKodKreskowy == null)
                     {
-                        KodKreskowy kkIstnieje = pdjm.KodyKreskowe.Where(x => x.Kod.ToLower() == kodKreskowy.ToLower()).FirstOrDefault();
-                        if (kkIstnieje != null) { pdjm.PodstawowyKodKreskowy = kkIstnieje; }
+                        KodKreskowy kkIstnieje = podstawowaJm.KodyKreskowe.Where(x => x.Kod.ToLower() == kodKreskowy.ToLower()).FirstOrDefault();
+                        if (kkIstnieje != null) { podstawowaJm.PodstawowyKodKreskowy = kkIstnieje; }
                         else
                         {
                             kkIstnieje = new KodKreskowy { Kod = kodKreskowy };
-                            pdjm.KodyKreskowe.Add(kkIstnieje);
-                            pdjm.PodstawowyKodKreskowy = kkIstnieje;
+                            podstawowaJm.KodyKreskowe.Add(kkIstnieje);
+                            podstawowaJm.PodstawowyKodKreskowy = kkIstnieje;
                         }
                     }
                     // An existing primary barcode that differs (ignoring case) is overwritten in
                     // place rather than replaced by a new entry.
-                    if (pdjm.PodstawowyKodKreskowy != null && pdjm.PodstawowyKodKreskowy.Kod.ToLower() != kodKreskowy.ToLower())
+                    if (podstawowaJm.PodstawowyKodKreskowy != null && podstawowaJm.PodstawowyKodKreskowy.Kod.ToLower() != kodKreskowy.ToLower())
                     {
-                        pdjm.PodstawowyKodKreskowy.Kod = kodKreskowy;
+                        podstawowaJm.PodstawowyKodKreskowy.Kod = kodKreskowy;
                     }
                 }
             }
@@ -298,20 +298,20 @@ namespace ERPnexo
                         // Each feature is stored as one nexo feature named feature name,
                         // configured separator, value; entries with an empty value are skipped.
                         string nazwaCechy = $"{preTowar.FeaturesForDescription[i].Feature}{NexoUstawienia.Towary_SeparatorCech}{preTowar.FeaturesForDescription[i].Value}";
-                        ICechyAsortymentu cech = Sfera.PodajObiektTypu<ICechyAsortymentu>();
-                        using (ICechaAsortymentu ca = cech.Znajdz(nazwaCechy))
+                        ICechyAsortymentu cechy = Sfera.PodajObiektTypu<ICechyAsortymentu>();
+                        using (ICechaAsortymentu cecha = cechy.Znajdz(nazwaCechy))
                         {
-                            if (ca != null) { asor.Dane.Cechy.Add(ca.Dane); }
+                            if (cecha != null) { asor.Dane.Cechy.Add(cecha.Dane); }
                             else
                             {
-                                using (ICechaAsortymentu ncha = cech.Utworz())
+                                using (ICechaAsortymentu nowaCecha = cechy.Utworz())
                                 {
-                                    ncha.Dane.Nazwa = nazwaCechy;
+                                    nowaCecha.Dane.Nazwa = nazwaCechy;
                                     // A feature that fails to save is silently left off the
                                     // product, with no warning.
-                                    if (ncha.Zapisz())
+                                    if (nowaCecha.Zapisz())
                                     {
-                                        asor.Dane.Cechy.Add(ncha.Dane);
+                                        asor.Dane.Cechy.Add(nowaCecha.Dane);
                                     }
                                 }
                             }
@@ -337,10 +337,10 @@ namespace ERPnexo
             {
                 if (tw.JednostkiMiary.PobierzPodstawowaJednostkaMiary() != null)
                 {
-                    JednostkaMiary jmSztuka = tw.JednostkiMiary.PobierzPodstawowaJednostkaMiary().JednostkaMiary;
+                    JednostkaMiary jmPodstawowa = tw.JednostkiMiary.PobierzPodstawowaJednostkaMiary().JednostkaMiary;
                     // The base unit is only replaced when it differs by id, so an unchanged unit
                     // causes no edit.
-                    if (jmIst.Dane.Id != jmSztuka.Id)
+                    if (jmIst.Dane.Id != jmPodstawowa.Id)
                     {
                         tw.JednostkiMiary.DodajPodstawowaJednostkeMiary(jmIst.Dane);
                     }
