@@ -19,7 +19,7 @@ namespace ERPnexo
 		public int UzupelnijDaneModelu(ArtoModel preModel)
 		{
 			int returnID = -1;
-			IAsortymenty ais = Sfera.PodajObiektTypu<IAsortymenty>();
+			IAsortymenty asortymenty = Sfera.PodajObiektTypu<IAsortymenty>();
 			IModele modele = Sfera.PodajObiektTypu<IModele>();
 
 			InsERT.Moria.Asortymenty.IModel model = null;
@@ -49,12 +49,12 @@ namespace ERPnexo
 				var warianty = model.Dane.Asortymenty.ToList();
 				for (int i = 0; i < warianty.Count; i++)
 				{
-					IAsortyment asor = ais.Znajdz(warianty.ElementAt(i));
+					IAsortyment asor = asortymenty.Znajdz(warianty.ElementAt(i));
 					asor.Dane.Model = null;
 					asor.Dane.WlasciwosciAsortymentu.Clear();
 					// Progress as a whole percentage, e.g. the 2nd of 3 variants gives (2/3)*100 =
 					// 66.
-					int percent = (int)(((decimal)(i + 1) / (decimal)warianty.Count) * (decimal)100);
+					int percent = (int)(((decimal)(i + 1) / warianty.Count) * 100);
 					string nazwa = warianty.ElementAt(i).Symbol;
 					if (!asor.Zapisz())
 					{
@@ -76,20 +76,20 @@ namespace ERPnexo
 					model.Dane.MediaDokumenty.Clear();
 				}
 
-                List<int> idASortymentowDoPrzepisania = new List<int>();
+                List<int> idAsortymentowDoPrzepisania = new List<int>();
 
                 //wyszukaj po symbolu, bo wtedy cały model
                 int idwariantu = CzyIstnieje(preModel.Symbol, ERozpozaj_TowaryWg.Symbol);
                 // A product whose symbol equals the model symbol is read first, so its photos are
                 // the first taken before the limit is reached.
                 if (idwariantu > 0){
-                    idASortymentowDoPrzepisania.Add(idwariantu);
+                    idAsortymentowDoPrzepisania.Add(idwariantu);
                 }
 
-                idASortymentowDoPrzepisania.AddRange(preModel.Warianty.Select(w => w.IdAsortymentu).ToList());
+                idAsortymentowDoPrzepisania.AddRange(preModel.Warianty.Select(w => w.IdAsortymentu).ToList());
 
 
-				for (int j = 0; j < idASortymentowDoPrzepisania.Count; j++)
+				for (int j = 0; j < idAsortymentowDoPrzepisania.Count; j++)
 				{
                     InsERT.Moria.Asortymenty.IAsortyment asortymentNexo = null;
 					try
@@ -104,15 +104,15 @@ namespace ERPnexo
 						{
 							break;
 						}
-                        int idAsor = idASortymentowDoPrzepisania[j];
-                        var daneAsortymentu = ais.Dane.Wszystkie().Where(a => a.Id == idAsor).FirstOrDefault();
+                        int idAsor = idAsortymentowDoPrzepisania[j];
+                        var daneAsortymentu = asortymenty.Dane.Wszystkie().Where(a => a.Id == idAsor).FirstOrDefault();
 		
                         // A missing product aborts only this variant, since the exception is
                         // swallowed by the empty catch below.
                         if (daneAsortymentu == null)
-                            throw new Exception("Nie znaleziono asorytmentu o id=" + idASortymentowDoPrzepisania[j] + " mimo, że przed analizą istniał w nexo");
+                            throw new Exception("Nie znaleziono asorytmentu o id=" + idAsortymentowDoPrzepisania[j] + " mimo, że przed analizą istniał w nexo");
 
-						asortymentNexo = ais.Znajdz(daneAsortymentu);
+						asortymentNexo = asortymenty.Znajdz(daneAsortymentu);
 						if (asortymentNexo.MediaDokumenty() != null)
 						{
 
@@ -136,9 +136,9 @@ namespace ERPnexo
 												// several variants is kept once.
 												jest = false;
 
-												foreach (var inm7 in model.MediaDokumenty())
+												foreach (var zdjecieModelu in model.MediaDokumenty())
 												{
-													if (LinkerObjects.LinkFunctions.UnsafeCompare(inm7.DokumentZawartosc.Dane, newelement))
+													if (LinkerObjects.LinkFunctions.UnsafeCompare(zdjecieModelu.DokumentZawartosc.Dane, newelement))
 													{
 														jest = true;
 														break;
@@ -223,8 +223,8 @@ namespace ERPnexo
                 throw new Exception("Nie znaleziono modelu o symbolu " + symbolModelu + " mimo, że istniał przed rozpoczęciem operacji.");
             }
 
-            IAsortymenty ais = Sfera.PodajObiektTypu<IAsortymenty>();
-            IAsortyment asor = ais.Znajdz(preWariant.Symbol);
+            IAsortymenty asortymenty = Sfera.PodajObiektTypu<IAsortymenty>();
+            IAsortyment asor = asortymenty.Znajdz(preWariant.Symbol);
             asor.Dane.Model = daneModelu;
 
             for (int i = 0; i < preWariant.Wlasciwosci.Count; i++)
