@@ -19,21 +19,21 @@ namespace ERPnexo
         /// </summary>
         private Wlasciwosc Uzupelnij_Wlasciwosc(ArtoWlasciwosc preWlasciwosc)
         {
-            var WY = Sfera.PodajObiektTypu<InsERT.Moria.Asortymenty.IWlasciwosci>();
+            var wlasciwosci = Sfera.PodajObiektTypu<InsERT.Moria.Asortymenty.IWlasciwosci>();
             InsERT.Moria.Asortymenty.IWlasciwosc Wl = null;
 
             //Nazwa wlasciwości
             if (preWlasciwosc.NazwaWlasciwosci != "")
             {
-                var wlszukana = WY.Dane.Wszystkie().Where(w => w.Nazwa.ToLower() == preWlasciwosc.NazwaWlasciwosci.ToLower()).FirstOrDefault();
+                var wlszukana = wlasciwosci.Dane.Wszystkie().Where(w => w.Nazwa.ToLower() == preWlasciwosc.NazwaWlasciwosci.ToLower()).FirstOrDefault();
 
                 if (wlszukana != null) // jest taka właściwość
                 {
-                    Wl = WY.Znajdz(wlszukana);
+                    Wl = wlasciwosci.Znajdz(wlszukana);
                 }
                 else
                 {// nie ma takiej właściwości
-                    Wl = WY.Utworz();
+                    Wl = wlasciwosci.Utworz();
                     // Symbol and name both take the incoming name, so a created property has
                     // identical symbol and name.
                     Wl.Dane.Symbol = preWlasciwosc.NazwaWlasciwosci;
@@ -120,7 +120,7 @@ namespace ERPnexo
             }
 
             // Reads the entity by Id before Wl is disposed, because the Id is taken from Wl.Dane.
-            var wlasciwosc = WY.Dane.Wszystkie().Where(w => w.Id == Wl.Dane.Id).FirstOrDefault();
+            var wlasciwosc = wlasciwosci.Dane.Wszystkie().Where(w => w.Id == Wl.Dane.Id).FirstOrDefault();
 
             if (Wl != null)
             {
@@ -319,11 +319,11 @@ namespace ERPnexo
         public string PobierzNazwe(int idAsortymentu)
         {
             // An unknown Id gives an empty string, not null.
-            var WY = Sfera.PodajObiektTypu<InsERT.Moria.Asortymenty.IAsortymenty>();
-            var wielkosc = WY.Dane.Wszystkie().Where(a => a.Id == idAsortymentu).FirstOrDefault();
-            if (wielkosc != null)
+            var asortymenty = Sfera.PodajObiektTypu<InsERT.Moria.Asortymenty.IAsortymenty>();
+            var asor = asortymenty.Dane.Wszystkie().Where(a => a.Id == idAsortymentu).FirstOrDefault();
+            if (asor != null)
             {
-                return wielkosc.Nazwa;
+                return asor.Nazwa;
             }
             else
             {
@@ -337,13 +337,13 @@ namespace ERPnexo
         /// </summary>
         public List<int> PobierzZCecha(int idCechy, List<int> listaPrzeslana = null)
         {
-            var WY = Sfera.PodajObiektTypu<InsERT.Moria.Asortymenty.ICechyAsortymentu>();
-            var listaCech = WY.Dane.Wszystkie().Where(ca => ca.Id == idCechy).FirstOrDefault();
+            var cechy = Sfera.PodajObiektTypu<InsERT.Moria.Asortymenty.ICechyAsortymentu>();
+            var cecha = cechy.Dane.Wszystkie().Where(ca => ca.Id == idCechy).FirstOrDefault();
 
             List<int> listaAsor = new List<int>();
-            if (listaCech != null)
+            if (cecha != null)
             {
-                var asortymenty = listaCech.Asortymenty;
+                var asortymenty = cecha.Asortymenty;
                 if (listaPrzeslana == null)
                 {
                     listaAsor = asortymenty.Select(t => t.Id).ToList();
@@ -360,13 +360,13 @@ namespace ERPnexo
         /// </summary>
         public List<int> PobierzZGrupa(int idGrupy, List<int> listaPrzeslana = null)
         {
-            var WY = Sfera.PodajObiektTypu<InsERT.Moria.Asortymenty.IGrupyAsortymentu>();
-            var listaCech = WY.Dane.Wszystkie().Where(g => g.Id == idGrupy).FirstOrDefault();
+            var grupy = Sfera.PodajObiektTypu<InsERT.Moria.Asortymenty.IGrupyAsortymentu>();
+            var grupa = grupy.Dane.Wszystkie().Where(g => g.Id == idGrupy).FirstOrDefault();
 
             List<int> listaAsor = new List<int>();
-            if (listaCech != null)
+            if (grupa != null)
             {
-                var asortymenty = listaCech.Asortymenty;
+                var asortymenty = grupa.Asortymenty;
                 if (listaPrzeslana == null)
                 {
                     listaAsor = asortymenty.Select(t => t.Id).ToList();
@@ -383,7 +383,7 @@ namespace ERPnexo
         /// <summary>
         /// Pobranie daty najstarszej modyfikacji asortymentu.
         /// </summary>
-        public DateTime NajstarszaDataModyfikacji(List<int> idiki)
+        public DateTime NajstarszaDataModyfikacji(List<int> idsTw)
         {
             // Stays DateTime.Now if the query fails.
             DateTime Data = DateTime.Now;
@@ -393,7 +393,7 @@ namespace ERPnexo
                 // Rows are sorted oldest first and only the first is read, so the result is the
                 // earliest modification among the Ids. An empty list produces "IN ()", which the
                 // server rejects; the catch then leaves DateTime.Now.
-                string SqlQuery = "SELECT Naglowek_Zmieniono FROM ModelDanychContainer.Asortymenty WHERE ID IN (" + String.Join(",", idiki) + ") ORDER BY Naglowek_Zmieniono ASC;";
+                string SqlQuery = "SELECT Naglowek_Zmieniono FROM ModelDanychContainer.Asortymenty WHERE ID IN (" + String.Join(",", idsTw) + ") ORDER BY Naglowek_Zmieniono ASC;";
                 try
                 {
                     using (DbCommand SqlCmd = DBConn.CreateCommand())
@@ -438,15 +438,13 @@ namespace ERPnexo
             DateTime NaszaData = DateTime.MinValue;
             if (idAsor > 0)
             {
-                var WY = Sfera.PodajObiektTypu<InsERT.Moria.Asortymenty.IAsortymenty>();
-                var asor = WY.Dane.Wszystkie().Where(a => a.Id == idAsor).FirstOrDefault();
+                var asortymenty = Sfera.PodajObiektTypu<InsERT.Moria.Asortymenty.IAsortymenty>();
+                var asor = asortymenty.Dane.Wszystkie().Where(a => a.Id == idAsor).FirstOrDefault();
                 if (asor != null)
                 {
-                    var Data = asor.Naglowek.Zmieniono;
                     // DateTime takes the offset's own clock time without converting, unlike
                     // LocalDateTime in the overloads below.
-                    var LokalTime = Data.DateTime;
-                    NaszaData = LokalTime;
+                    NaszaData = asor.Naglowek.Zmieniono.DateTime;
                 }
             }
             return NaszaData;
@@ -455,18 +453,18 @@ namespace ERPnexo
         /// <summary>
         /// Pobranie najstarszej modyfikacji asortymentu na podstawie wybranego towaru LinkerProduct.
         /// </summary>
-        /// <param name="listaTw">Wybrany towar.</param>
-        public DateTime NajstarszaDataModyfikacjiAsor(LinkerProductBase listaTw)
+        /// <param name="linkTw">Wybrany towar.</param>
+        public DateTime NajstarszaDataModyfikacjiAsor(LinkerProductBase linkTw)
         {
             DateTime NaszaData = DateTime.MinValue;
-            InsERT.Moria.Asortymenty.IAsortymenty WY = Sfera.PodajObiektTypu<InsERT.Moria.Asortymenty.IAsortymenty>();
+            InsERT.Moria.Asortymenty.IAsortymenty asortymenty = Sfera.PodajObiektTypu<InsERT.Moria.Asortymenty.IAsortymenty>();
             Asortyment asor = null;
             // Active items are matched by lower-cased symbol. The fallback over inactive items
             // compares the symbol as given.
-            asor = WY.Dane.Wszystkie().Where(a => a.Symbol.ToLower() == listaTw.Reference.ToLower()).FirstOrDefault();
+            asor = asortymenty.Dane.Wszystkie().Where(a => a.Symbol.ToLower() == linkTw.Reference.ToLower()).FirstOrDefault();
             if (asor == null)
             {
-                asor = WY.Dane.Nieaktywne().Where(a => a.Symbol == listaTw.Reference).FirstOrDefault();
+                asor = asortymenty.Dane.Nieaktywne().Where(a => a.Symbol == linkTw.Reference).FirstOrDefault();
             }
             if (asor != null)
             {
@@ -483,17 +481,17 @@ namespace ERPnexo
         public DateTime NajstarszaDataModyfikacjiWariantuModelu(LinkerProductBase linkTw)
         {
             DateTime NaszaData = DateTime.MinValue;
-            var WY = Sfera.PodajObiektTypu<InsERT.Moria.Asortymenty.IModele>();
-            Model listaTw = WY.Dane.Wszystkie().Where(a => a.Sygnatura.PelnaSygnatura.ToLower() == linkTw.Reference.ToLower()).FirstOrDefault();
-            if (listaTw == null)
+            var modele = Sfera.PodajObiektTypu<InsERT.Moria.Asortymenty.IModele>();
+            Model model = modele.Dane.Wszystkie().Where(a => a.Sygnatura.PelnaSygnatura.ToLower() == linkTw.Reference.ToLower()).FirstOrDefault();
+            if (model == null)
             {
-                listaTw = WY.Dane.Nieaktywne().Where(a => a.Sygnatura.PelnaSygnatura == linkTw.Reference).FirstOrDefault();
+                model = modele.Dane.Nieaktywne().Where(a => a.Sygnatura.PelnaSygnatura == linkTw.Reference).FirstOrDefault();
             }
-            if (listaTw != null)
+            if (model != null)
             {
                 // Ascending order plus First gives the earliest change among the model's items.
                 // First throws when the model has no items.
-                NaszaData = listaTw.Asortymenty.OrderBy(a => a.Naglowek.Zmieniono).First().Naglowek.Zmieniono.LocalDateTime;
+                NaszaData = model.Asortymenty.OrderBy(a => a.Naglowek.Zmieniono).First().Naglowek.Zmieniono.LocalDateTime;
             }
             return NaszaData;
         }
