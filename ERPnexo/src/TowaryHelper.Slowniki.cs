@@ -51,9 +51,9 @@ namespace ERPnexo
 			{
 				var grupy = Sfera.PodajObiektTypu<IGrupyAsortymentu>().Dane.Wszystkie();
 
-				foreach (GrupaAsortymentu c in grupy)
+				foreach (GrupaAsortymentu grupa in grupy)
 				{
-					listaGrup.Add(new GrupaSubiekta(c.Id, c.Nazwa));
+					listaGrup.Add(new GrupaSubiekta(grupa.Id, grupa.Nazwa));
 				}
 			}
 			else
@@ -72,34 +72,34 @@ namespace ERPnexo
 		#region Pola Wlasne
 		public List<PwSubiekta> PobierzWszystkieWartosciDlaPW(int nrPW)
 		{
-			IAsortymenty i = Sfera.PodajObiektTypu<IAsortymenty>();
+			IAsortymenty asortymenty = Sfera.PodajObiektTypu<IAsortymenty>();
 			List<PwSubiekta> listaPWSubiektow = new List<PwSubiekta>();
 			// Only field numbers 1–8 are handled; any other nrPW gives an empty list. Products
 			// with a null value are skipped, but empty strings are kept.
 			switch (nrPW)
 			{
-				case 1: listaPWSubiektow = i.Dane.Wszystkie()
+				case 1: listaPWSubiektow = asortymenty.Dane.Wszystkie()
 							.Where(tw => tw.PolaWlasne.PoleWlasne1 != null)
 							.Select(tw => new PwSubiekta { ID = 1, Nazwa = tw.PolaWlasne.PoleWlasne1 }).Distinct().ToList(); break;
-				case 2: listaPWSubiektow = i.Dane.Wszystkie()
+				case 2: listaPWSubiektow = asortymenty.Dane.Wszystkie()
 							.Where(tw => tw.PolaWlasne.PoleWlasne2 != null)
 							.Select(tw => new PwSubiekta { ID = 2, Nazwa = tw.PolaWlasne.PoleWlasne2 }).Distinct().ToList(); break;
-				case 3: listaPWSubiektow = i.Dane.Wszystkie()
+				case 3: listaPWSubiektow = asortymenty.Dane.Wszystkie()
 							.Where(tw => tw.PolaWlasne.PoleWlasne3 != null)
 							.Select(tw => new PwSubiekta { ID = 3, Nazwa = tw.PolaWlasne.PoleWlasne3 }).Distinct().ToList(); break;
-				case 4: listaPWSubiektow = i.Dane.Wszystkie()
+				case 4: listaPWSubiektow = asortymenty.Dane.Wszystkie()
 							.Where(tw => tw.PolaWlasne.PoleWlasne4 != null)
 							.Select(tw => new PwSubiekta { ID = 4, Nazwa = tw.PolaWlasne.PoleWlasne4 }).Distinct().ToList(); break;
-				case 5: listaPWSubiektow = i.Dane.Wszystkie()
+				case 5: listaPWSubiektow = asortymenty.Dane.Wszystkie()
 							.Where(tw => tw.PolaWlasne.PoleWlasne5 != null)
 							.Select(tw => new PwSubiekta { ID = 5, Nazwa = tw.PolaWlasne.PoleWlasne5 }).Distinct().ToList(); break;
-				case 6: listaPWSubiektow = i.Dane.Wszystkie()
+				case 6: listaPWSubiektow = asortymenty.Dane.Wszystkie()
 							.Where(tw => tw.PolaWlasne.PoleWlasne6 != null)
 							.Select(tw => new PwSubiekta { ID = 6, Nazwa = tw.PolaWlasne.PoleWlasne6 }).Distinct().ToList(); break;
-				case 7: listaPWSubiektow = i.Dane.Wszystkie()
+				case 7: listaPWSubiektow = asortymenty.Dane.Wszystkie()
 							.Where(tw => tw.PolaWlasne.PoleWlasne7 != null)
 							.Select(tw => new PwSubiekta { ID = 7, Nazwa = tw.PolaWlasne.PoleWlasne7 }).Distinct().ToList(); break;
-				case 8: listaPWSubiektow = i.Dane.Wszystkie()
+				case 8: listaPWSubiektow = asortymenty.Dane.Wszystkie()
 							.Where(tw => tw.PolaWlasne.PoleWlasne8 != null)
 							.Select(tw => new PwSubiekta { ID = 8, Nazwa = tw.PolaWlasne.PoleWlasne8 }).Distinct().ToList(); break;
 			}
@@ -108,20 +108,20 @@ namespace ERPnexo
 
 		public List<int> PobierzZPW(Int32 nrPW, String wartoscPw, List<Int32> listaPrzeslana = null)
 		{
-			IAsortymenty i = Sfera.PodajObiektTypu<IAsortymenty>();
+			IAsortymenty asortymenty = Sfera.PodajObiektTypu<IAsortymenty>();
 			List<Int32> idsTw = new List<int>();
 			// A nrPW outside 1–8 matches no case and returns an empty list. A null wartoscPw
 			// returns products whose field is null.
 			switch (nrPW)
 			{
-				case 1: idsTw = i.Dane.Wszystkie().Where(tw => tw.PolaWlasne.PoleWlasne1 == wartoscPw).Select(tw => tw.Id).ToList(); break;
-				case 2: idsTw = i.Dane.Wszystkie().Where(tw => tw.PolaWlasne.PoleWlasne2 == wartoscPw).Select(tw => tw.Id).ToList(); break;
-				case 3: idsTw = i.Dane.Wszystkie().Where(tw => tw.PolaWlasne.PoleWlasne3 == wartoscPw).Select(tw => tw.Id).ToList(); break;
-				case 4: idsTw = i.Dane.Wszystkie().Where(tw => tw.PolaWlasne.PoleWlasne4 == wartoscPw).Select(tw => tw.Id).ToList(); break;
-				case 5: idsTw = i.Dane.Wszystkie().Where(tw => tw.PolaWlasne.PoleWlasne5 == wartoscPw).Select(tw => tw.Id).ToList(); break;
-				case 6: idsTw = i.Dane.Wszystkie().Where(tw => tw.PolaWlasne.PoleWlasne6 == wartoscPw).Select(tw => tw.Id).ToList(); break;
-				case 7: idsTw = i.Dane.Wszystkie().Where(tw => tw.PolaWlasne.PoleWlasne7 == wartoscPw).Select(tw => tw.Id).ToList(); break;
-				case 8: idsTw = i.Dane.Wszystkie().Where(tw => tw.PolaWlasne.PoleWlasne8 == wartoscPw).Select(tw => tw.Id).ToList(); break;
+				case 1: idsTw = asortymenty.Dane.Wszystkie().Where(tw => tw.PolaWlasne.PoleWlasne1 == wartoscPw).Select(tw => tw.Id).ToList(); break;
+				case 2: idsTw = asortymenty.Dane.Wszystkie().Where(tw => tw.PolaWlasne.PoleWlasne2 == wartoscPw).Select(tw => tw.Id).ToList(); break;
+				case 3: idsTw = asortymenty.Dane.Wszystkie().Where(tw => tw.PolaWlasne.PoleWlasne3 == wartoscPw).Select(tw => tw.Id).ToList(); break;
+				case 4: idsTw = asortymenty.Dane.Wszystkie().Where(tw => tw.PolaWlasne.PoleWlasne4 == wartoscPw).Select(tw => tw.Id).ToList(); break;
+				case 5: idsTw = asortymenty.Dane.Wszystkie().Where(tw => tw.PolaWlasne.PoleWlasne5 == wartoscPw).Select(tw => tw.Id).ToList(); break;
+				case 6: idsTw = asortymenty.Dane.Wszystkie().Where(tw => tw.PolaWlasne.PoleWlasne6 == wartoscPw).Select(tw => tw.Id).ToList(); break;
+				case 7: idsTw = asortymenty.Dane.Wszystkie().Where(tw => tw.PolaWlasne.PoleWlasne7 == wartoscPw).Select(tw => tw.Id).ToList(); break;
+				case 8: idsTw = asortymenty.Dane.Wszystkie().Where(tw => tw.PolaWlasne.PoleWlasne8 == wartoscPw).Select(tw => tw.Id).ToList(); break;
 			}
 			if (listaPrzeslana != null)
 			{
@@ -157,11 +157,11 @@ namespace ERPnexo
 		/// </summary>
 		public Int32 DodajCecheDoTowaru(Int32 idTw, String wartoscCechy)
 		{
-			IAsortymenty i = Sfera.PodajObiektTypu<IAsortymenty>();
-			var tw = i.Dane.Wszystkie().Where(a => a.Id == idTw).FirstOrDefault();
+			IAsortymenty asortymenty = Sfera.PodajObiektTypu<IAsortymenty>();
+			var tw = asortymenty.Dane.Wszystkie().Where(a => a.Id == idTw).FirstOrDefault();
 			if (tw != null)
 			{
-				using (IAsortyment aty = i.Znajdz(tw))
+				using (IAsortyment asortyment = asortymenty.Znajdz(tw))
 				{
 					var cechy = Sfera.PodajObiektTypu<ICechyAsortymentu>();
 
@@ -172,7 +172,7 @@ namespace ERPnexo
 						Int32 idCechy = -1;
 						if (cecha != null)
 						{
-							aty.Dane.Cechy.Add(cecha.Dane);
+							asortyment.Dane.Cechy.Add(cecha.Dane);
 							idCechy = cecha.Dane.Id;
 						}
 						else
@@ -190,7 +190,7 @@ namespace ERPnexo
 								}
 								else
 								{
-									aty.Dane.Cechy.Add(nowaCecha.Dane);
+									asortyment.Dane.Cechy.Add(nowaCecha.Dane);
 									idCechy = nowaCecha.Dane.Id;
 									nowaCecha.Dispose();
 								}
@@ -198,9 +198,9 @@ namespace ERPnexo
 						}
 						// The product is saved in both branches, so a saved product can still
 						// return -1.
-						if (!aty.Zapisz())
+						if (!asortyment.Zapisz())
 						{
-							aty.WypiszBledy();
+							asortyment.WypiszBledy();
 							erroryOperacji += Rozszerzenia.getBledy() + "\n";
 							return -1;
 						}
