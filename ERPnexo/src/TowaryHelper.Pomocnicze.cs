@@ -114,7 +114,7 @@ namespace ERPnexo
                 jm.JednostkaMiaryMasy = jms.DaneDomyslne.Kilogram;
                 // Weight is rounded to the kilogram unit's precision, e.g. with precision 3,
                 // 0.0004 becomes 0.000 and is then skipped by the check below.
-                decimal waga = decimal.Round(preTowar.Weight, (int)jms.DaneDomyslne.Kilogram.Precyzja, MidpointRounding.AwayFromZero);
+                decimal waga = decimal.Round(preTowar.Weight, jms.DaneDomyslne.Kilogram.Precyzja, MidpointRounding.AwayFromZero);
 
                 if (waga > 0)
                 {
@@ -148,37 +148,37 @@ namespace ERPnexo
 
             // The symbol is built from the culture-dependent decimal text with a comma separator
             // and ",00" removed, e.g. 23.00 becomes "23" and 5.50 becomes "5,50".
-            string ppVat = vat.ToString();
-            ppVat = ppVat.Replace(".", ",");
-            ppVat = ppVat.Replace(",00", "");
+            string symbolStawki = vat.ToString();
+            symbolStawki = symbolStawki.Replace(".", ",");
+            symbolStawki = symbolStawki.Replace(",00", "");
 
-            var stawkaVat = Sfera.PodajObiektTypu<InsERT.Moria.Slowniki.IStawkiVat>();
+            var stawkiVat = Sfera.PodajObiektTypu<InsERT.Moria.Slowniki.IStawkiVat>();
 
 
-            using (InsERT.Moria.Slowniki.IStawkaVat sVat = stawkaVat.Znajdz(ppVat))
+            using (InsERT.Moria.Slowniki.IStawkaVat stawka = stawkiVat.Znajdz(symbolStawki))
             {
-                if (sVat != null)
+                if (stawka != null)
                 {
-                    tw.Dane.StawkaVatSprzedaz = sVat.Dane;
-                    tw.Dane.StawkaVatKupno = sVat.Dane;
+                    tw.Dane.StawkaVatSprzedaz = stawka.Dane;
+                    tw.Dane.StawkaVatKupno = stawka.Dane;
                 }
                 else
                 {
                     try
                     {
-                        using (InsERT.Moria.Slowniki.IStawkaVat sVat2 = stawkaVat.Utworz())
+                        using (InsERT.Moria.Slowniki.IStawkaVat nowaStawka = stawkiVat.Utworz())
                         {
-                            sVat2.Dane.Symbol = ppVat;
-                            sVat2.Dane.Nazwa = "Stawka VAT " + ppVat + "%";
+                            nowaStawka.Dane.Symbol = symbolStawki;
+                            nowaStawka.Dane.Nazwa = "Stawka VAT " + symbolStawki + "%";
                             // A newly created rate is saved as a fraction, e.g. 23 is stored as
                             // 0.23, and only the sales rate is assigned from it.
-                            sVat2.Dane.Stawka = vat / 100.0m;
-                            if (sVat2.Zapisz())
-                                tw.Dane.StawkaVatSprzedaz = sVat2.Dane;
+                            nowaStawka.Dane.Stawka = vat / 100.0m;
+                            if (nowaStawka.Zapisz())
+                                tw.Dane.StawkaVatSprzedaz = nowaStawka.Dane;
                             else
                             {
-                                sVat2.WypiszBledy();
-                                warningiOperacji = "Błąd przy tworzeniu Stawka Vat Sprzedaży (" + ppVat + ") - " + Rozszerzenia.getBledy();
+                                nowaStawka.WypiszBledy();
+                                warningiOperacji = "Błąd przy tworzeniu Stawka Vat Sprzedaży (" + symbolStawki + ") - " + Rozszerzenia.getBledy();
                                 Rozszerzenia.bledy = null;
                             }
                         }
@@ -187,8 +187,8 @@ namespace ERPnexo
                     {
                         // Any exception while creating the rate falls back to the default 23%
                         // sales rate and records a warning.
-                        tw.Dane.StawkaVatSprzedaz = stawkaVat.DaneDomyslne.Stawka23;
-                        warningiOperacji = "Nie udało się odczytać poprawnie wartości stawki VAT " + ppVat + ", ustawiono domyślną.\n";
+                        tw.Dane.StawkaVatSprzedaz = stawkiVat.DaneDomyslne.Stawka23;
+                        warningiOperacji = "Nie udało się odczytać poprawnie wartości stawki VAT " + symbolStawki + ", ustawiono domyślną.\n";
                     }
                 }
             } //disposed
@@ -268,9 +268,9 @@ namespace ERPnexo
         {
             var pozCen = Sfera.PodajObiektTypu<InsERT.Moria.CennikiICeny.IPozycjeCennika>();
 
-            foreach (var x in pozycjeCennika)
+            foreach (var pozycja in pozycjeCennika)
             {
-                using (InsERT.Moria.CennikiICeny.IPozycjaCennika poz = pozCen.Znajdz(x))
+                using (InsERT.Moria.CennikiICeny.IPozycjaCennika poz = pozCen.Znajdz(pozycja))
                 {
                     if (NexoUstawienia.PoziomCenSprzedazy != null && poz.Dane.Cennik.Tytul == NexoUstawienia.PoziomCenSprzedazy.Nazwa)
                     {
