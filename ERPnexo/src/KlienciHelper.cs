@@ -63,8 +63,6 @@ namespace ERPnexo
         //zwraca ID podmiotu rozpoznanego po NIP, e-mailu lub symbolu, albo -1
         public int CzyIstnieje(LinkerObjects.LinkerCustomer preKh)
         {
-            IPodmioty podmioty = Sfera.PodajObiektTypu<IPodmioty>();
-
             string symbol = "eL:";
             string nip = "";
             string email = "";
@@ -118,7 +116,7 @@ namespace ERPnexo
                     }
             }
             // Returns -1 when nothing matches; callers treat any value above zero as found.
-            if (podmiot != null) return (int)podmiot.Id;
+            if (podmiot != null) return podmiot.Id;
 
             return -1;
         }

@@ -179,13 +179,13 @@ namespace ERPnexo
                     else
                     {
                         if (i<10)
-                            asortyment.Dane.Symbol = asortyment.Dane.Symbol.Substring(0, (62-Rozszerzenia.IleCyfr(i))).ToString();
+                            asortyment.Dane.Symbol = asortyment.Dane.Symbol.Substring(0, (62-Rozszerzenia.IleCyfr(i)));
                         else if (i<100)
-                            asortyment.Dane.Symbol = asortyment.Dane.Symbol.Substring(0, (61-Rozszerzenia.IleCyfr(i))).ToString();
+                            asortyment.Dane.Symbol = asortyment.Dane.Symbol.Substring(0, (61-Rozszerzenia.IleCyfr(i)));
                         else if (i<1000)
-                            asortyment.Dane.Symbol = asortyment.Dane.Symbol.Substring(0, (60-Rozszerzenia.IleCyfr(i))).ToString();
+                            asortyment.Dane.Symbol = asortyment.Dane.Symbol.Substring(0, (60-Rozszerzenia.IleCyfr(i)));
                         else if (i<10000)
-                            asortyment.Dane.Symbol = asortyment.Dane.Symbol.Substring(0, (59 - Rozszerzenia.IleCyfr(i))).ToString();
+                            asortyment.Dane.Symbol = asortyment.Dane.Symbol.Substring(0, (59 - Rozszerzenia.IleCyfr(i)));
                         asortyment.Dane.Symbol = asortyment.Dane.Symbol + "(" + i.ToString() + ")";
                         i+=1;
                     }
@@ -275,13 +275,13 @@ namespace ERPnexo
                     else
                     {
                         if (i < 10)
-                            asortyment.Dane.Symbol = asortyment.Dane.Symbol.Substring(0, (62 - Rozszerzenia.IleCyfr(i))).ToString();
+                            asortyment.Dane.Symbol = asortyment.Dane.Symbol.Substring(0, (62 - Rozszerzenia.IleCyfr(i)));
                         else if (i < 100)
-                            asortyment.Dane.Symbol = asortyment.Dane.Symbol.Substring(0, (61 - Rozszerzenia.IleCyfr(i))).ToString();
+                            asortyment.Dane.Symbol = asortyment.Dane.Symbol.Substring(0, (61 - Rozszerzenia.IleCyfr(i)));
                         else if (i < 1000)
-                            asortyment.Dane.Symbol = asortyment.Dane.Symbol.Substring(0, (60 - Rozszerzenia.IleCyfr(i))).ToString();
+                            asortyment.Dane.Symbol = asortyment.Dane.Symbol.Substring(0, (60 - Rozszerzenia.IleCyfr(i)));
                         else if (i < 10000)
-                            asortyment.Dane.Symbol = asortyment.Dane.Symbol.Substring(0, (59 - Rozszerzenia.IleCyfr(i))).ToString();
+                            asortyment.Dane.Symbol = asortyment.Dane.Symbol.Substring(0, (59 - Rozszerzenia.IleCyfr(i)));
                         asortyment.Dane.Symbol = asortyment.Dane.Symbol + "(" + i.ToString() + ")";
                         i += 1;
                     }

@@ -221,10 +221,7 @@ namespace ERPnexo
                 // FeaturesForOrder gives the variant's properties in the order they are listed.
                 foreach (var cecha in linkTw.Combinations[j].ProductData.FeaturesForOrder)
                 {
-                    string nazwaCechy = cecha.Feature;
-                    string wartoscCechy = cecha.Value;
-                    var wlasciw = new eLinkerSupport.ArtoWlasciwosc(nazwaCechy, wartoscCechy);
-                    wariantModelu.Wlasciwosci.Add(wlasciw);
+                    wariantModelu.Wlasciwosci.Add(new eLinkerSupport.ArtoWlasciwosc(cecha.Feature, cecha.Value));
                 }
 
                 modelN.Warianty.Add(wariantModelu);
