@@ -272,16 +272,16 @@ namespace ERPnexo
             {
                 if (kontrahent != null)
                 {
-                    IPodmiot kontrahs = podmiotyManager.Znajdz(kontrahent);
+                    IPodmiot podmiot = podmiotyManager.Znajdz(kontrahent);
 
                     // Name, NIP and the primary address are always overwritten with shop data,
                     // while contacts are only added, never changed or removed.
-                    kontrahs.Dane.NazwaSkrocona = preKontrahent.Address.Name;
-                    kontrahs.Dane.NIP = preKontrahent.VatID;
+                    podmiot.Dane.NazwaSkrocona = preKontrahent.Address.Name;
+                    podmiot.Dane.NIP = preKontrahent.VatID;
 
-                    AdresPodmiotu podstawowy = kontrahs.Dane.AdresPodstawowy;
+                    AdresPodmiotu podstawowy = podmiot.Dane.AdresPodstawowy;
                     // A customer with no primary address gets a new one.
-                    if (podstawowy == null) podstawowy = kontrahs.DodajAdres(null);
+                    if (podstawowy == null) podstawowy = podmiot.DodajAdres(null);
 
                     podstawowy.Nazwa = preKontrahent.Address.Name;
                     podstawowy.Szczegoly.Ulica = preKontrahent.Address.Name1Line + " " + preKontrahent.Address.StreetNumber + " " + preKontrahent.Address.LocalNumber;
@@ -297,11 +297,11 @@ namespace ERPnexo
                         if (panstwo.Nazwa.ToLower() != "polska" && panstwo.CzlonekUE == true && !string.IsNullOrEmpty(preKontrahent.VatID))
                         {
                             ITransakcjeHandlowe TransakcjeManager = Sfera.PodajObiektTypu<ITransakcjeHandlowe>();
-                            kontrahs.Dane.NIPUE = panstwo.KodPanstwaUE + preKontrahent.VatID;
-                            kontrahs.Dane.PodatnikUE = true;
+                            podmiot.Dane.NIPUE = panstwo.KodPanstwaUE + preKontrahent.VatID;
+                            podmiot.Dane.PodatnikUE = true;
                             
-                            kontrahs.Dane.DomyslnaTransakcjaHandlowaSprzedaz = TransakcjeManager.DaneDomyslne.WewnatrzwspolnotowaDostawaTowarow;
-                            kontrahs.Dane.DomyslnaTransakcjaHandlowaZakup = TransakcjeManager.DaneDomyslne.WewnatrzwspolnotoweNabycieTowarow;
+                            podmiot.Dane.DomyslnaTransakcjaHandlowaSprzedaz = TransakcjeManager.DaneDomyslne.WewnatrzwspolnotowaDostawaTowarow;
+                            podmiot.Dane.DomyslnaTransakcjaHandlowaZakup = TransakcjeManager.DaneDomyslne.WewnatrzwspolnotoweNabycieTowarow;
                         }
                     }
                     else
@@ -319,13 +319,13 @@ namespace ERPnexo
                     {
                         //aktualizuj e-mail jeśli brak
 
-                        if (kontrahs.Dane.Kontakty.Where(k => k.Rodzaj.Nazwa == rodzajeKontaktuManager.Email.Nazwa && k.Wartosc.ToLower() == preKontrahent.Email.ToLower()).FirstOrDefault() == null && preKontrahent.Email != "")
+                        if (podmiot.Dane.Kontakty.Where(k => k.Rodzaj.Nazwa == rodzajeKontaktuManager.Email.Nazwa && k.Wartosc.ToLower() == preKontrahent.Email.ToLower()).FirstOrDefault() == null && preKontrahent.Email != "")
                         {
                             Kontakt kontakt = new Kontakt();
-                            kontrahs.Dane.Kontakty.Add(kontakt);
+                            podmiot.Dane.Kontakty.Add(kontakt);
                             kontakt.Rodzaj = rodzajeKontaktuManager.Email;
                             kontakt.Wartosc = preKontrahent.Email;
-                            if (kontrahs.Dane.Kontakty.Where(k => k.Rodzaj.Nazwa == "e-mail" && k.Podstawowy == true).FirstOrDefault() == null) kontakt.Podstawowy = true; //tylko 1 kontakt mail moze byc podst.
+                            if (podmiot.Dane.Kontakty.Where(k => k.Rodzaj.Nazwa == "e-mail" && k.Podstawowy == true).FirstOrDefault() == null) kontakt.Podstawowy = true; //tylko 1 kontakt mail moze byc podst.
                             else kontakt.Podstawowy = false;
                         }
                     }
@@ -333,13 +333,13 @@ namespace ERPnexo
                     try
                     {
                         //aktualizuj telefon jeśli brak
-                        if (kontrahs.Dane.Kontakty.Where(k => k.Rodzaj.Nazwa == rodzajeKontaktuManager.Telefon.Nazwa && k.Wartosc.ToLower() == preKontrahent.Address.PhoneMobile.ToLower()).FirstOrDefault() == null && preKontrahent.Address.PhoneMobile != "")
+                        if (podmiot.Dane.Kontakty.Where(k => k.Rodzaj.Nazwa == rodzajeKontaktuManager.Telefon.Nazwa && k.Wartosc.ToLower() == preKontrahent.Address.PhoneMobile.ToLower()).FirstOrDefault() == null && preKontrahent.Address.PhoneMobile != "")
                         {
                             Kontakt kontakt = new Kontakt();
-                            kontrahs.Dane.Kontakty.Add(kontakt);
+                            podmiot.Dane.Kontakty.Add(kontakt);
                             kontakt.Rodzaj = rodzajeKontaktuManager.Telefon;
                             kontakt.Wartosc = preKontrahent.Address.PhoneMobile;
-                            if (kontrahs.Dane.Kontakty.Where(k => k.Rodzaj.Nazwa == "telefon" && k.Podstawowy == true).FirstOrDefault() == null) kontakt.Podstawowy = true;
+                            if (podmiot.Dane.Kontakty.Where(k => k.Rodzaj.Nazwa == "telefon" && k.Podstawowy == true).FirstOrDefault() == null) kontakt.Podstawowy = true;
                             else kontakt.Podstawowy = false;
                         }
                     }
@@ -347,20 +347,20 @@ namespace ERPnexo
                     try
                     {
                         //aktualizuj telefon jeśli brak
-                        if (kontrahs.Dane.Kontakty.Where(k => k.Rodzaj.Nazwa == rodzajeKontaktuManager.Telefon.Nazwa && k.Wartosc.ToLower() == preKontrahent.Address.Phone.ToLower()).FirstOrDefault() == null && preKontrahent.Address.Phone != "")
+                        if (podmiot.Dane.Kontakty.Where(k => k.Rodzaj.Nazwa == rodzajeKontaktuManager.Telefon.Nazwa && k.Wartosc.ToLower() == preKontrahent.Address.Phone.ToLower()).FirstOrDefault() == null && preKontrahent.Address.Phone != "")
                         {
                             Kontakt kontakt = new Kontakt();
-                            kontrahs.Dane.Kontakty.Add(kontakt);
+                            podmiot.Dane.Kontakty.Add(kontakt);
                             kontakt.Rodzaj = rodzajeKontaktuManager.Telefon;
                             kontakt.Wartosc = preKontrahent.Address.Phone;
-                            if (kontrahs.Dane.Kontakty.Where(k => k.Rodzaj.Nazwa == "telefon" && k.Podstawowy == true).FirstOrDefault() == null) kontakt.Podstawowy = true;
+                            if (podmiot.Dane.Kontakty.Where(k => k.Rodzaj.Nazwa == "telefon" && k.Podstawowy == true).FirstOrDefault() == null) kontakt.Podstawowy = true;
                             else kontakt.Podstawowy = false;
                         }
                     }
                     catch (Exception) { }
 
-                    bool zapisano = kontrahs.Zapisz();
-                    kontrahs.Dispose();
+                    bool zapisano = podmiot.Zapisz();
+                    podmiot.Dispose();
                     return zapisano;
                 }
 
